@@ -209,7 +209,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 throw new ArgumentNullException("prgCmds");
 
             if (pguidCmdGroup != GuidList.GuidAdlProviderCmdSet)
-                return (int)Microsoft.VisualStudio.VSConstants.OLECMDERR_E_NOTSUPPORTED;
+                return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
 
             OLECMDF enumOleCommandFlags = OLECMDF.OLECMDF_SUPPORTED;
 
@@ -294,7 +294,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 default:
                     // A command id of this group that is not listed is reported as not supported,
                     // not as hidden.
-                    return (int)Microsoft.VisualStudio.VSConstants.OLECMDERR_E_NOTSUPPORTED;
+                    return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
             }
 
             // Flags are SUPPORTED plus whatever the helper returned. DEFHIDEONCTXTMENU without
@@ -1382,6 +1382,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 Trace.WriteLine(string.Format(CultureInfo.CurrentUICulture, "Cannot get service: {0}.", typeof(DTE)));
                 return;
             }
+            CatToolServices.Instance.ServiceProvider = this;
 
             var workspaceShell = shell.GetService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceShell))
                 as QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceShell;

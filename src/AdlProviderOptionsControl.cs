@@ -7,7 +7,6 @@ using QuavaNex.VisualStudio.CATSCMBase;
 
 using QuavaNex.VisualStudio.CATWSDialog;
 
-using QuavaNex.VisualStudio.Scm.Infrastructure.Packages;
 using QuavaNex.VisualStudio.Scm.Business;
 using QuavaNex.VisualStudio.Scm.Application.Services;
 using QuavaNex.VisualStudio.Scm.Package;

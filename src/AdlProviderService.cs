@@ -17,6 +17,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
     using CATWSInterop;
     using EnvDTE;
     using EnvDTE80;
+    using Microsoft.VisualStudio;
     using Microsoft.VisualStudio.OLE.Interop;
     using Microsoft.VisualStudio.Shell;
     using Microsoft.VisualStudio.Shell.Interop;
