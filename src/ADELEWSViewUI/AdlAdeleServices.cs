@@ -26,6 +26,19 @@ namespace QuavaNex.VisualStudio.ADELEWSViewUI
             get { return _adlDico; }
         }
 
+        /// <summary>
+        /// The SCM log: every engine command and what it answered.
+        /// </summary>
+        public string ScmLog
+        {
+            get { throw new NotImplementedException(); }
+        }
+
+        /// <summary>
+        /// Raised when a line is added to the SCM log.
+        /// </summary>
+        public event EventHandler ScmLogChanged;
+
         public Window ScmWindow
         {
             get { throw new NotImplementedException(); }
