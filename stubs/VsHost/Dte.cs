@@ -1,0 +1,421 @@
+namespace QuavaNex.VisualStudio.VsHost
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using EnvDTE;
+    using EnvDTE80;
+    using Microsoft.VisualStudio;
+
+    /// <summary>
+    /// Stands in for Visual Studio's automation model (DTE, also DTE2): Solution Explorer over the
+    /// host's selection, the Output window and its panes, the open files and the active window,
+    /// item operations and the few commands the package runs by name.
+    /// </summary>
+    public sealed class Dte
+    {
+        private readonly VsHost _host;
+        private readonly List<HostWindow> _documents = new List<HostWindow>();
+        private readonly List<Pane> _panes = new List<Pane>();
+        private HostWindow _active;
+
+        public Dte(VsHost host)
+        {
+            _host = host;
+            Proxy = Answerer.Create<DTE>(this, typeof(DTE2));
+            SolutionExplorerWindow = new HostWindow(this, "Solution Explorer", null);
+            OutputToolWindow = new HostWindow(this, "Output", null);
+            _active = SolutionExplorerWindow;
+        }
+
+        public DTE Proxy { get; private set; }
+
+        public HostWindow SolutionExplorerWindow { get; private set; }
+
+        public HostWindow OutputToolWindow { get; private set; }
+
+        public HostWindow Active
+        {
+            get { return _active; }
+        }
+
+        /// <summary>
+        /// The open files, the active one last.
+        /// </summary>
+        public IEnumerable<string> OpenFiles
+        {
+            get { return _documents.Select(document => document.File); }
+        }
+
+        /// <summary>
+        /// Makes the window the active one and tells so when it changes.
+        /// </summary>
+        public void Activate(HostWindow window)
+        {
+            if (_active != window)
+                _host.Output.WriteLine("Active window: " + window.Caption);
+            _active = window;
+            window.Visible = true;
+            if (window.File != null)
+            {
+                _documents.Remove(window);
+                _documents.Add(window);
+            }
+        }
+
+        public void Close(HostWindow window)
+        {
+            _documents.Remove(window);
+            _host.Output.WriteLine("Closed " + window.Caption);
+            if (_active == window)
+                _active = _documents.LastOrDefault() ?? SolutionExplorerWindow;
+        }
+
+        public void CloseWindows()
+        {
+            foreach (var document in _documents.ToList())
+                Close(document);
+        }
+
+        #region DTE
+
+        public string get_Version()
+        {
+            return "17.0";
+        }
+
+        public ToolWindows get_ToolWindows()
+        {
+            return Answerer.Create<ToolWindows>(this);
+        }
+
+        public Window get_ActiveWindow()
+        {
+            return _active == null ? null : _active.Window;
+        }
+
+        /// <summary>
+        /// The active file when a file is the active window, else the files selected in Solution Explorer.
+        /// </summary>
+        public SelectedItems get_SelectedItems()
+        {
+            var files = _active != null && _active.File != null
+                ? new[] { _active.File }
+                : _host.Selection.Where(item => item.pHier == _host.Solution.Project.Proxy && item.itemid != VSConstants.VSITEMID_ROOT)
+                    .Select(item => _host.Solution.Project.File(item.itemid)).ToArray();
+            return Answerer.Create<SelectedItems>(new Items(files.Select(file => Answerer.Create<ProjectItem>(new Item(file), typeof(SelectedItem))).ToList()));
+        }
+
+        public Document get_ActiveDocument()
+        {
+            var document = _documents.LastOrDefault();
+            return document == null ? null : document.Document;
+        }
+
+        public ItemOperations get_ItemOperations()
+        {
+            return Answerer.Create<ItemOperations>(this);
+        }
+
+        public bool get_IsOpenFile(string ViewKind, string FileName)
+        {
+            return _documents.Any(document => string.Equals(document.File, FileName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The commands that the package runs by name.
+        /// </summary>
+        public void ExecuteCommand(string CommandName, string CommandArgs)
+        {
+            switch (CommandName)
+            {
+                case "File.Close":
+                    if (_documents.Count > 0)
+                        Close(_documents.Last());
+                    break;
+                case "View.SolutionExplorer":
+                    Activate(SolutionExplorerWindow);
+                    break;
+                case "Edit.Delete":
+                    if (_active == SolutionExplorerWindow)
+                        _host.DeleteSelection();
+                    break;
+                case "Window.Hide":
+                    _active.Visible = false;
+                    break;
+                default:
+                    throw new ArgumentException("Command \"" + CommandName + "\" is not available.");
+            }
+        }
+
+        /// <summary>
+        /// ItemOperations: opens the file in a window of its own, or activates the one it has.
+        /// </summary>
+        public Window OpenFile(string FileName, string ViewKind)
+        {
+            var window = _documents.FirstOrDefault(document => string.Equals(document.File, FileName, StringComparison.OrdinalIgnoreCase))
+                ?? new HostWindow(this, Path.GetFileName(FileName), FileName);
+            Activate(window);
+            return window.Window;
+        }
+
+        /// <summary>
+        /// ToolWindows.
+        /// </summary>
+        public UIHierarchy get_SolutionExplorer()
+        {
+            return Answerer.Create<UIHierarchy>(new Explorer(this, _host));
+        }
+
+        public OutputWindow get_OutputWindow()
+        {
+            return Answerer.Create<OutputWindow>(new Output(this, _host));
+        }
+
+        #endregion
+
+        /// <summary>
+        /// A window: a tool window, or a file's window that is also its document.
+        /// </summary>
+        public sealed class HostWindow
+        {
+            private readonly Dte _dte;
+
+            public HostWindow(Dte dte, string caption, string file)
+            {
+                _dte = dte;
+                Caption = caption;
+                File = file;
+                Window = Answerer.Create<Window>(this);
+                Document = file == null ? null : Answerer.Create<Document>(this);
+            }
+
+            public string Caption { get; private set; }
+
+            public string File { get; private set; }
+
+            public bool Visible { get; set; }
+
+            public Window Window { get; private set; }
+
+            public Document Document { get; private set; }
+
+            public void Activate()
+            {
+                _dte.Activate(this);
+            }
+
+            public string get_FullName()
+            {
+                return File;
+            }
+
+            public void Close(vsSaveChanges SaveChanges)
+            {
+                if (File != null)
+                    _dte.Close(this);
+                else
+                    Visible = false;
+            }
+        }
+
+        /// <summary>
+        /// Solution Explorer (UIHierarchy) and its selected nodes (UIHierarchyItem).
+        /// </summary>
+        public sealed class Explorer
+        {
+            private readonly Dte _dte;
+            private readonly VsHost _host;
+
+            public Explorer(Dte dte, VsHost host)
+            {
+                _dte = dte;
+                _host = host;
+            }
+
+            public Window get_Parent()
+            {
+                return _dte.SolutionExplorerWindow.Window;
+            }
+
+            public object get_SelectedItems()
+            {
+                return _host.Selection.Select(item => Answerer.Create<UIHierarchyItem>(new Node(_host, item.pHier, item.itemid))).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A Solution Explorer node; a file's node holds its project item.
+        /// </summary>
+        public sealed class Node
+        {
+            private readonly string _file;
+            private readonly string _name;
+
+            public Node(VsHost host, object hierarchy, uint itemid)
+            {
+                _file = itemid == VSConstants.VSITEMID_ROOT ? null : host.Solution.Project.File(itemid);
+                _name = _file != null ? Path.GetFileName(_file) : hierarchy == host.Solution.Proxy ? Path.GetFileNameWithoutExtension(host.Solution.FileName) : "Workspace";
+            }
+
+            public string get_Name()
+            {
+                return _name;
+            }
+
+            public object get_Object()
+            {
+                return _file == null ? null : Answerer.Create<ProjectItem>(new Item(_file));
+            }
+        }
+
+        /// <summary>
+        /// A file's project item (ProjectItem), and the same as a selected item (SelectedItem).
+        /// </summary>
+        public sealed class Item
+        {
+            private readonly string _file;
+
+            public Item(string file)
+            {
+                _file = file;
+            }
+
+            public string get_Kind()
+            {
+                return Constants.vsProjectItemKindPhysicalFile;
+            }
+
+            public string get_Name()
+            {
+                return Path.GetFileName(_file);
+            }
+
+            public short get_FileCount()
+            {
+                return 1;
+            }
+
+            public string get_FileNames(short index)
+            {
+                return _file;
+            }
+
+            public ProjectItem get_ProjectItem()
+            {
+                return Answerer.Create<ProjectItem>(this);
+            }
+        }
+
+        /// <summary>
+        /// SelectedItems.
+        /// </summary>
+        public sealed class Items
+        {
+            private readonly List<ProjectItem> _items;
+
+            public Items(List<ProjectItem> items)
+            {
+                _items = items;
+            }
+
+            public int get_Count()
+            {
+                return _items.Count;
+            }
+
+            public IEnumerator GetEnumerator()
+            {
+                return _items.GetEnumerator();
+            }
+        }
+
+        /// <summary>
+        /// The Output window (OutputWindow) and its panes (OutputWindowPanes).
+        /// </summary>
+        public sealed class Output
+        {
+            private readonly Dte _dte;
+            private readonly VsHost _host;
+
+            public Output(Dte dte, VsHost host)
+            {
+                _dte = dte;
+                _host = host;
+            }
+
+            public Window get_Parent()
+            {
+                return _dte.OutputToolWindow.Window;
+            }
+
+            public OutputWindowPanes get_OutputWindowPanes()
+            {
+                return Answerer.Create<OutputWindowPanes>(this);
+            }
+
+            public int get_Count()
+            {
+                return _dte._panes.Count;
+            }
+
+            public IEnumerator GetEnumerator()
+            {
+                return _dte._panes.Select(pane => pane.Proxy).ToList().GetEnumerator();
+            }
+
+            public OutputWindowPane Add(string Name)
+            {
+                var pane = new Pane(_host, Name);
+                _dte._panes.Add(pane);
+                return pane.Proxy;
+            }
+
+            /// <summary>
+            /// A pane by its name or its place from 1.
+            /// </summary>
+            public OutputWindowPane Item(object index)
+            {
+                var name = index as string;
+                var pane = name != null ? _dte._panes.FirstOrDefault(p => p.Name == name) : _dte._panes.ElementAtOrDefault(Convert.ToInt32(index) - 1);
+                if (pane == null)
+                    throw new ArgumentException("No pane " + index);
+                return pane.Proxy;
+            }
+        }
+
+        /// <summary>
+        /// An Output window pane; what is written to it is printed.
+        /// </summary>
+        public sealed class Pane
+        {
+            private readonly VsHost _host;
+
+            public Pane(VsHost host, string name)
+            {
+                _host = host;
+                Name = name;
+                Proxy = Answerer.Create<OutputWindowPane>(this);
+            }
+
+            public string Name { get; private set; }
+
+            public OutputWindowPane Proxy { get; private set; }
+
+            public void OutputString(string Text)
+            {
+                _host.Output.Write(Text);
+            }
+
+            public void Activate()
+            {
+            }
+
+            public void Clear()
+            {
+            }
+        }
+    }
+}
