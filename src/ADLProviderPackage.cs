@@ -646,12 +646,11 @@ namespace QuavaNex.VisualStudio.ADLProvider
                         sbCommand.Append(" \"" + strRelativePath + "\"");
                         // The limit is tested after appending, so a batch can run past 900
                         // characters by one path. For example, 890 characters plus "
-                        // \"src\\Form1.cs\"" gives 906, and only then is the batch sent. This
-                        // intermediate call passes an empty filter, whereas the final call passes
-                        // strFilter.
+                        // \"src\\Form1.cs\"" gives 906, and only then is the batch sent. Every
+                        // batch passes strFilter.
                         if (sbCommand.Length > 900)
                         {
-                            ADLEngineUI.AdlCheckOutUi(sbCommand.ToString(), "");
+                            ADLEngineUI.AdlCheckOutUi(sbCommand.ToString(), strFilter);
                             sbCommand = new StringBuilder();
                         }
                         break;
@@ -687,9 +686,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 // Close current file if opened
                 if (!cCp4Db2.get_IsOpenFile(EnvDTE.Constants.vsViewKindCode, selectedFile))
                     continue;
-                // File.Close acts on the active document, not on the document named by
-                // selectedFile.
-                cCp4Db2.ExecuteCommand("File.Close", "");
+                // Close the document of the moved file, not the active one
+                cCp4Db2.Documents.Item(selectedFile).Close(vsSaveChanges.vsSaveChangesPrompt);
                 // Open the new file
                 cCp4Db2.ItemOperations.OpenFile(strNewFile, EnvDTE.Constants.vsViewKindPrimary);
             }
@@ -1066,12 +1064,10 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 // -----------------------
                 // Add all files of project
                 // -----------------------
-                DTE2 dte2 = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
-                UIHierarchy uiHierarchy = dte2.ToolWindows.SolutionExplorer;
-                // The virtual-folder test reads the first Solution Explorer selected item,
-                // whichever node the loop is currently on.
-                UIHierarchyItem uiHierarchyItem = (UIHierarchyItem)((Array)uiHierarchy.SelectedItems).GetValue(0);
-                var prjItem = uiHierarchyItem.Object as ProjectItem;
+                // The virtual-folder test reads the project item of the node the loop is on.
+                object extObject;
+                item.pHier.GetProperty(item.itemid, (int)__VSHPROPID.VSHPROPID_ExtObject, out extObject);
+                var prjItem = extObject as ProjectItem;
                 if (prjItem != null && prjItem.Kind == EnvDTE.Constants.vsProjectItemKindVirtualFolder) // Virtual folder
                 {
                     // Add all files in directory

@@ -841,15 +841,17 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                 if ( ( rgfQuerySave & 1u ) != 0 ) {
                                     diag.Answer = ( int ) UserQueryAnswers.SaveAs;
                                 } else {
-                                    // Here policy 0 shows the dialog, 5 forces SaveAs, and 1 and 4
-                                    // keep the dialog's starting answer. Policy 4 does not select
-                                    // a private checkout on save.
+                                    // Here policy 0 shows the dialog, 4 selects the private
+                                    // checkout, 5 forces SaveAs, and 1 keeps the dialog's starting
+                                    // answer, the checkout.
                                     diagResult = DialogResult.Yes;
                                     switch ( Settings1.Default.CheckoutPolicy ) {
                                         case 0:
                                             diagResult = diag.ShowDialog();
                                             break;
                                         case 4:
+                                            diag.Answer = ( int ) UserQueryAnswers.PrivateCheckOut;
+                                            break;
                                         case 1:
                                             break;
                                         case 5:

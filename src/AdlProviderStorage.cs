@@ -111,9 +111,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
             {
                 if (this._dico != null)
                 {
-                    // Add runs before Remove so the old entry can still be read; this throws if
-                    // the old key is missing or the new key already exists.
-                    AdlAdeleServices.Instance.AdlDico.Add(newFilename, AdlAdeleServices.Instance.AdlDico[oldFilename]);
+                    // The engine layer has already entered the element under its new name;
+                    // the old entry goes.
                     AdlAdeleServices.Instance.AdlDico.Remove(oldFilename);
                 }
 
