@@ -8,11 +8,17 @@ namespace QuavaNex.VisualStudio.Common.Foundation.Services
     /// </summary>
     public class FileService
     {
+        /// <summary>
+        /// True when the folder exists.
+        /// </summary>
         public bool DirectoryExists(string path)
         {
             return Directory.Exists(path);
         }
 
+        /// <summary>
+        /// Full paths of the folders directly under the folder, in no set order.
+        /// </summary>
         public IEnumerable<string> GetDirectories(string path)
         {
             return Directory.GetDirectories(path);

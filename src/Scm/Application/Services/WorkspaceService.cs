@@ -15,12 +15,14 @@ namespace QuavaNex.VisualStudio.Scm.Application.Services
     public class WorkspaceService : IWorkspaceService
     {
         private readonly FileService _fileService;
+
+        /// <summary>
+        /// Kept as handed in; nothing calls a member of it.
+        /// </summary>
         private readonly IWsDataService _wsDataService;
 
         public WorkspaceService(FileService fileService, IWsDataService wsDataService)
         {
-            if (fileService == null)
-                throw new ArgumentNullException("fileService");
             _fileService = fileService;
             _wsDataService = wsDataService;
         }
@@ -37,12 +39,12 @@ namespace QuavaNex.VisualStudio.Scm.Application.Services
         }
 
         /// <summary>
-        /// Makes the workspace current and records it first among the recent workspaces.
+        /// Makes the workspace current for the engine layer and records it first among the recent
+        /// workspaces, without a second entry for the same folder. A folder that does not exist
+        /// is refused and nothing changes.
         /// </summary>
         public void SetWorkspace(Workspace workspace)
         {
-            if (workspace == null)
-                throw new ArgumentNullException("workspace");
             if (!_fileService.DirectoryExists(workspace.Path))
                 throw new DirectoryNotFoundException(workspace.Path);
 
@@ -55,11 +57,17 @@ namespace QuavaNex.VisualStudio.Scm.Application.Services
             WsMRU.Instance.Save();
         }
 
+        /// <summary>
+        /// Kept as given; the workspace is not checked against it.
+        /// </summary>
         public void SetBuildTimeArchitecture(string architecture)
         {
             BuildTimeArchitecture = architecture;
         }
 
+        /// <summary>
+        /// Kept as given; the workspace is not checked against it.
+        /// </summary>
         public void SetRunTimeArchitecture(string architecture)
         {
             RunTimeArchitecture = architecture;

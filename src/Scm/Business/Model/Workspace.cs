@@ -5,6 +5,9 @@ namespace QuavaNex.VisualStudio.Scm.Business.Model
     /// </summary>
     public class Workspace
     {
+        /// <summary>
+        /// Full path of the folder.
+        /// </summary>
         public string Path { get; set; }
     }
 }
