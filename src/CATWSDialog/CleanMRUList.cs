@@ -1,17 +1,67 @@
 namespace QuavaNex.VisualStudio.CATWSDialog
 {
-    using System;
     using System.Collections.Generic;
+    using System.Drawing;
+    using System.Linq;
     using System.Windows.Forms;
     using QuavaNex.VisualStudio.CATSCMBase;
 
     /// <summary>
-    /// Lets the user check the recent workspaces to remove.
+    /// Lets the user check the recent workspaces to remove; the caller removes them on OK.
     /// </summary>
     public class CleanMRUList : Form
     {
-        public CleanMRUList(List<WsOpenInfo> workspaces) { }
+        private readonly CheckedListBox _workspaceList;
 
-        public List<WsOpenInfo> ObjectToRemove() { throw new NotImplementedException(); }
+        public CleanMRUList(List<WsOpenInfo> workspaces)
+        {
+            Text = "Clean recent workspaces list";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new Size(440, 260);
+
+            var label = new Label();
+            label.Text = "Check the workspaces to remove from the list:";
+            label.Location = new Point(12, 12);
+            label.Size = new Size(416, 20);
+
+            // The items are the workspaces themselves; each shows as its path.
+            _workspaceList = new CheckedListBox();
+            _workspaceList.CheckOnClick = true;
+            _workspaceList.HorizontalScrollbar = true;
+            _workspaceList.Items.AddRange(workspaces.ToArray());
+            _workspaceList.Location = new Point(12, 38);
+            _workspaceList.Size = new Size(416, 176);
+
+            var okButton = new Button();
+            okButton.Text = "OK";
+            okButton.DialogResult = DialogResult.OK;
+            okButton.Location = new Point(272, 226);
+            okButton.Size = new Size(75, 23);
+
+            var cancelButton = new Button();
+            cancelButton.Text = "Cancel";
+            cancelButton.DialogResult = DialogResult.Cancel;
+            cancelButton.Location = new Point(353, 226);
+            cancelButton.Size = new Size(75, 23);
+
+            Controls.Add(label);
+            Controls.Add(_workspaceList);
+            Controls.Add(okButton);
+            Controls.Add(cancelButton);
+            AcceptButton = okButton;
+            CancelButton = cancelButton;
+        }
+
+        /// <summary>
+        /// The checked workspaces.
+        /// </summary>
+        public List<WsOpenInfo> ObjectToRemove()
+        {
+            return _workspaceList.CheckedItems.Cast<WsOpenInfo>().ToList();
+        }
     }
 }

@@ -1,13 +1,66 @@
 namespace QuavaNex.VisualStudio.CATWSDialog
 {
-    using System;
+    using System.Drawing;
     using System.Windows.Forms;
 
     /// <summary>
-    /// Asks the user to confirm an action on a list of files.
+    /// Asks the user to confirm an action on a list of files: the question, the files in a
+    /// read-only box, Yes and No.
     /// </summary>
     public class ConfirmPanel : Form
     {
-        public static DialogResult Show(string title, string question, string details) { throw new NotImplementedException(); }
+        private ConfirmPanel(string title, string question, string details)
+        {
+            Text = title;
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+            StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new Size(440, 260);
+
+            var questionLabel = new Label();
+            questionLabel.Text = question;
+            questionLabel.Location = new Point(12, 12);
+            questionLabel.Size = new Size(416, 36);
+
+            var detailsBox = new TextBox();
+            detailsBox.Multiline = true;
+            detailsBox.ReadOnly = true;
+            detailsBox.ScrollBars = ScrollBars.Both;
+            detailsBox.WordWrap = false;
+            detailsBox.Text = details;
+            detailsBox.Location = new Point(12, 54);
+            detailsBox.Size = new Size(416, 160);
+
+            var yesButton = new Button();
+            yesButton.Text = "Yes";
+            yesButton.DialogResult = DialogResult.Yes;
+            yesButton.Location = new Point(272, 226);
+            yesButton.Size = new Size(75, 23);
+
+            var noButton = new Button();
+            noButton.Text = "No";
+            noButton.DialogResult = DialogResult.No;
+            noButton.Location = new Point(353, 226);
+            noButton.Size = new Size(75, 23);
+
+            Controls.Add(questionLabel);
+            Controls.Add(detailsBox);
+            Controls.Add(yesButton);
+            Controls.Add(noButton);
+            CancelButton = noButton;
+        }
+
+        /// <summary>
+        /// Shows the panel modally and returns Yes or No (closing it counts as No).
+        /// </summary>
+        public static DialogResult Show(string title, string question, string details)
+        {
+            using (var panel = new ConfirmPanel(title, question, details))
+            {
+                return panel.ShowDialog() == DialogResult.Yes ? DialogResult.Yes : DialogResult.No;
+            }
+        }
     }
 }
