@@ -4,6 +4,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using System.Windows.Forms;
     using QuavaNex.VisualStudio.ADELEWSViewUI.Properties;
     using QuavaNex.VisualStudio.CATSCMBase;
@@ -46,6 +47,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         {
             var combo = UiDriver.Find<ComboBox>(_page, c => true);
             combo.SelectedIndex = index;
+            // Windows' combo raises TextChanged when the chosen entry changes its text; Mono's does not.
+            typeof(Control).GetMethod("OnTextChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
 
             Assert.Equal(entry, combo.Text);
             Settings1.Default.Reload();
