@@ -1,20 +1,27 @@
 namespace QuavaNex.VisualStudio.ADELEWSViewUI
 {
-    using System;
-    using System.Windows.Forms;
-
     /// <summary>
-    /// Asks what to do with a checked-in file that is about to be edited.
+    /// Asks what to do with a checked-in file that is about to be edited: check it out, check it out
+    /// privately or edit it in memory only. Answer follows the checked choice.
     /// </summary>
-    public class DlgQueryEditCheckedInFile : Form
+    public class DlgQueryEditCheckedInFile : DlgQueryCheckedInFile
     {
         public DlgQueryEditCheckedInFile(string fileName)
+            : base("Edit a checked-in file", string.Format("{0} is checked in. What do you want to do before editing it?", fileName), "Edit in memory", UserQueryAnswers.AllowInMemoryEdit)
         {
-            Answer = (int)UserQueryAnswers.Checkout;
         }
 
-        public int Answer { get; set; }
-
-        public void ForceCheckChoice() { throw new NotImplementedException(); }
+        /// <summary>
+        /// Leaves only the two check-outs: no in-memory edit and no way to cancel.
+        /// </summary>
+        public void ForceCheckChoice()
+        {
+            if (Answer == (int)UserQueryAnswers.AllowInMemoryEdit)
+                Answer = (int)UserQueryAnswers.Checkout;
+            OtherChoice.Visible = false;
+            CancelChoice.Visible = false;
+            CancelButton = null;
+            ControlBox = false;
+        }
     }
 }
