@@ -47,7 +47,7 @@ namespace QuavaNex.VisualStudio.VsHost
 
         private void Answer(Form form)
         {
-            while (form.Visible)
+            while (form.Visible && form.DialogResult == DialogResult.None)
             {
                 Describe(form);
                 var line = _input.ReadLine();
@@ -73,6 +73,9 @@ namespace QuavaNex.VisualStudio.VsHost
                         checkedList.SetItemChecked(index, !checkedList.GetItemChecked(index));
                     else
                         list.SelectedIndex = index;
+                    // Windows' combo raises TextChanged when the picked entry changes its text; Mono's does not.
+                    if (list is ComboBox)
+                        typeof(Control).GetMethod("OnTextChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { EventArgs.Empty });
                 }
                 else
                 {

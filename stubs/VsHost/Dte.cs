@@ -105,13 +105,29 @@ namespace QuavaNex.VisualStudio.VsHost
                 ? new[] { _active.File }
                 : _host.Selection.Where(item => item.pHier == _host.Solution.Project.Proxy && item.itemid != VSConstants.VSITEMID_ROOT)
                     .Select(item => _host.Solution.Project.File(item.itemid)).ToArray();
-            return Answerer.Create<SelectedItems>(new Items(files.Select(file => Answerer.Create<ProjectItem>(new Item(file), typeof(SelectedItem))).ToList()));
+            return Answerer.Create<SelectedItems>(new Items(files.Select(file => Answerer.Create<ProjectItem>(new FileItem(file), typeof(SelectedItem))).ToList()));
         }
 
         public Document get_ActiveDocument()
         {
             var document = _documents.LastOrDefault();
             return document == null ? null : document.Document;
+        }
+
+        public Documents get_Documents()
+        {
+            return Answerer.Create<Documents>(this);
+        }
+
+        /// <summary>
+        /// Documents: an open file's document by its full name.
+        /// </summary>
+        public Document Item(object index)
+        {
+            var document = _documents.FirstOrDefault(d => string.Equals(d.File, (string)index, StringComparison.OrdinalIgnoreCase));
+            if (document == null)
+                throw new ArgumentException("No document " + index);
+            return document.Document;
         }
 
         public ItemOperations get_ItemOperations()
@@ -267,18 +283,18 @@ namespace QuavaNex.VisualStudio.VsHost
 
             public object get_Object()
             {
-                return _file == null ? null : Answerer.Create<ProjectItem>(new Item(_file));
+                return _file == null ? null : Answerer.Create<ProjectItem>(new FileItem(_file));
             }
         }
 
         /// <summary>
         /// A file's project item (ProjectItem), and the same as a selected item (SelectedItem).
         /// </summary>
-        public sealed class Item
+        public sealed class FileItem
         {
             private readonly string _file;
 
-            public Item(string file)
+            public FileItem(string file)
             {
                 _file = file;
             }

@@ -95,7 +95,7 @@ namespace QuavaNex.VisualStudio.VsHost
                     host.NewFile(args[0], args.Length > 1 ? args[1] + Environment.NewLine : "");
                     break;
                 case "options":
-                    Options(host);
+                    Options();
                     break;
                 case "workspace":
                     Workspace(host, user, args);
@@ -107,7 +107,7 @@ namespace QuavaNex.VisualStudio.VsHost
                     host.Solution.Close();
                     break;
                 case "open":
-                    host.Solution.Open();
+                    host.OpenWorkspace();
                     break;
                 default:
                     if (Enum.TryParse("icmd" + command, true, out menuCommand) && !command.Any(char.IsDigit))
@@ -174,20 +174,21 @@ namespace QuavaNex.VisualStudio.VsHost
         }
 
         /// <summary>
-        /// Tools > Options on the package's page: its window in a dialog with OK.
+        /// Tools > Options on the package's page: its window in a dialog with OK. The page
+        /// (ADLProviderOptions, a DialogPage) cannot be made here: DialogPage's constructor asks
+        /// Visual Studio's thread helper, which goes through COM, which Mono lacks. Its window is
+        /// made as the page makes it.
         /// </summary>
-        private static void Options(VsHost host)
+        private static void Options()
         {
-            var page = host.Package.GetDialogPage(typeof(ADLProviderOptions));
             using (var form = new Form { Text = "Options - QuavaNex - 3DS SCM Page", AutoSize = true })
             {
-                var control = Control.FromHandle(((IWin32Window)page).Handle);
+                var control = new AdlProviderOptionsControl();
                 var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Top = control.Bottom + 8 };
                 form.Controls.Add(control);
                 form.Controls.Add(ok);
                 form.AcceptButton = ok;
                 form.ShowDialog();
-                form.Controls.Remove(control);
             }
         }
 

@@ -47,7 +47,12 @@ namespace QuavaNex.VisualStudio.VsHost
 
         public uint ItemId(string file)
         {
-            return _files.First(pair => string.Equals(pair.Value, file, StringComparison.OrdinalIgnoreCase)).Key;
+            foreach (var pair in _files)
+            {
+                if (string.Equals(pair.Value, file, StringComparison.OrdinalIgnoreCase))
+                    return pair.Key;
+            }
+            throw new ArgumentException(file + " is not in the project");
         }
 
         public string File(uint itemid)
@@ -92,7 +97,8 @@ namespace QuavaNex.VisualStudio.VsHost
         #region IVsHierarchy
 
         /// <summary>
-        /// The walk from the root: first child, next sibling, expandable; item ids come boxed as Int32.
+        /// The walk from the root (first child, next sibling, expandable; item ids come boxed as
+        /// Int32) and a file's project item.
         /// </summary>
         public int GetProperty(uint itemid, int propid, out object pvar)
         {
@@ -109,6 +115,9 @@ namespace QuavaNex.VisualStudio.VsHost
                 case __VSHPROPID.VSHPROPID_Expandable:
                     pvar = itemid == VSConstants.VSITEMID_ROOT ? 1 : 0;
                     return VSConstants.S_OK;
+                case __VSHPROPID.VSHPROPID_ExtObject:
+                    pvar = _files.ContainsKey(itemid) ? Answerer.Create<EnvDTE.ProjectItem>(new Dte.FileItem(_files[itemid])) : null;
+                    return pvar == null ? VSConstants.DISP_E_MEMBERNOTFOUND : VSConstants.S_OK;
                 default:
                     pvar = null;
                     return VSConstants.DISP_E_MEMBERNOTFOUND;
