@@ -1,4 +1,4 @@
-namespace QuavaNex.VisualStudio.VsHost
+namespace QuavaNex.VisualStudio.Stubs
 {
     using System;
     using System.Linq;
