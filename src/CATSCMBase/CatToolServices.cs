@@ -47,12 +47,17 @@ namespace QuavaNex.VisualStudio.CATSCMBase
 
         /// <summary>
         /// Path relative to the current workspace, as the engine takes it. A path outside the
-        /// workspace is returned unchanged.
+        /// workspace (a sibling folder that merely starts with the same letters, too) is returned
+        /// unchanged.
         /// </summary>
         public static string FromFullPathToRelative(string path)
         {
             var workspacePath = Instance.CurrentWorkspacePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-            if (string.IsNullOrEmpty(path) || workspacePath.Length == 0 || !path.StartsWith(workspacePath, StringComparison.OrdinalIgnoreCase))
+            if (string.IsNullOrEmpty(path) || workspacePath.Length == 0 || path.Length <= workspacePath.Length
+                || !path.StartsWith(workspacePath, StringComparison.OrdinalIgnoreCase))
+                return path;
+            var separator = path[workspacePath.Length];
+            if (separator != Path.DirectorySeparatorChar && separator != Path.AltDirectorySeparatorChar)
                 return path;
             return path.Substring(workspacePath.Length).TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
