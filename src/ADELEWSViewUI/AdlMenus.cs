@@ -1,6 +1,8 @@
 namespace QuavaNex.VisualStudio.ADELEWSViewUI
 {
     using System;
+    using System.Windows.Forms;
+    using QuavaNex.VisualStudio.CATSCMBase;
 
     /// <summary>
     /// The engine's workspace menu actions.
@@ -14,6 +16,14 @@ namespace QuavaNex.VisualStudio.ADELEWSViewUI
             return _instance;
         }
 
-        public void _OnPromote(object sender, EventArgs e) { throw new NotImplementedException(); }
+        /// <summary>
+        /// Promotes the workspace once the user confirms.
+        /// </summary>
+        public void _OnPromote(object sender, EventArgs e)
+        {
+            var question = string.Format("Promote the workspace {0}?", CatToolServices.Instance.CurrentWorkspacePath);
+            if (MessageBox.Show(question, "ADELE", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                ADLEngineUI.AdlPromoteUi();
+        }
     }
 }
