@@ -25,8 +25,8 @@ namespace QuavaNex.VisualStudio.Stubs
         {
             _host = host;
             Proxy = Answerer.Create<DTE>(this, typeof(DTE2));
-            SolutionExplorerWindow = new HostWindow(this, "Solution Explorer", null);
-            OutputToolWindow = new HostWindow(this, "Output", null);
+            SolutionExplorerWindow = new HostWindow(this, "Solution Explorer", null) { Kind = Constants.vsWindowKindSolutionExplorer };
+            OutputToolWindow = new HostWindow(this, "Output", null) { Kind = Constants.vsWindowKindOutput };
             _active = SolutionExplorerWindow;
         }
 
@@ -116,18 +116,12 @@ namespace QuavaNex.VisualStudio.Stubs
 
         public Documents get_Documents()
         {
-            return Answerer.Create<Documents>(this);
+            return Answerer.Create<Documents>(new DocumentList(this));
         }
 
-        /// <summary>
-        /// Documents: an open file's document by its full name.
-        /// </summary>
-        public Document Item(object index)
+        public Windows get_Windows()
         {
-            var document = _documents.FirstOrDefault(d => string.Equals(d.File, (string)index, StringComparison.OrdinalIgnoreCase));
-            if (document == null)
-                throw new ArgumentException("No document " + index);
-            return document.Document;
+            return Answerer.Create<Windows>(new WindowList(this));
         }
 
         public ItemOperations get_ItemOperations()
@@ -210,6 +204,11 @@ namespace QuavaNex.VisualStudio.Stubs
 
             public string Caption { get; private set; }
 
+            /// <summary>
+            /// A tool window's kind.
+            /// </summary>
+            public string Kind { get; set; }
+
             public string File { get; private set; }
 
             public bool Visible { get; set; }
@@ -234,6 +233,48 @@ namespace QuavaNex.VisualStudio.Stubs
                     _dte.Close(this);
                 else
                     Visible = false;
+            }
+        }
+
+        /// <summary>
+        /// Documents: an open file's document by its full name.
+        /// </summary>
+        public sealed class DocumentList
+        {
+            private readonly Dte _dte;
+
+            public DocumentList(Dte dte)
+            {
+                _dte = dte;
+            }
+
+            public Document Item(object index)
+            {
+                var document = _dte._documents.FirstOrDefault(d => string.Equals(d.File, (string)index, StringComparison.OrdinalIgnoreCase));
+                if (document == null)
+                    throw new ArgumentException("No document " + index);
+                return document.Document;
+            }
+        }
+
+        /// <summary>
+        /// Windows: a tool window by its kind.
+        /// </summary>
+        public sealed class WindowList
+        {
+            private readonly Dte _dte;
+
+            public WindowList(Dte dte)
+            {
+                _dte = dte;
+            }
+
+            public Window Item(object index)
+            {
+                var window = new[] { _dte.SolutionExplorerWindow, _dte.OutputToolWindow }.FirstOrDefault(w => string.Equals(w.Kind, (string)index, StringComparison.OrdinalIgnoreCase));
+                if (window == null)
+                    throw new ArgumentException("No window " + index);
+                return window.Window;
             }
         }
 

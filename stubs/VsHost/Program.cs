@@ -47,9 +47,13 @@ namespace QuavaNex.VisualStudio.Stubs
                         continue;
                     if (words[0] == "quit")
                         break;
+                    var before = Application.OpenForms.Cast<Form>().ToList();
                     try
                     {
-                        Run(host, user, words[0], words.Skip(1).ToArray());
+                        Run(host, words[0], words.Skip(1).ToArray());
+                        // Windows that the command left open, such as a comparison or the object browser.
+                        foreach (var form in Application.OpenForms.Cast<Form>().Except(before).Where(f => f.Visible).ToList())
+                            user.Describe(form);
                     }
                     catch (Exception e)
                     {
@@ -62,7 +66,7 @@ namespace QuavaNex.VisualStudio.Stubs
             return 0;
         }
 
-        private static void Run(VsHost host, ConsoleUser user, string command, string[] args)
+        private static void Run(VsHost host, string command, string[] args)
         {
             GuidList.AdlProviderCmdId menuCommand;
             switch (command)
@@ -98,7 +102,7 @@ namespace QuavaNex.VisualStudio.Stubs
                     Options();
                     break;
                 case "workspace":
-                    Workspace(host, user, args);
+                    Workspace(host, args);
                     break;
                 case "event":
                     Event(host, args);
@@ -195,7 +199,7 @@ namespace QuavaNex.VisualStudio.Stubs
         /// <summary>
         /// What the workspace viewer does through the workspace UI service.
         /// </summary>
-        private static void Workspace(VsHost host, ConsoleUser user, string[] args)
+        private static void Workspace(VsHost host, string[] args)
         {
             var ui = host.WorkspaceUI;
             if (args.Length == 2 && args[0] == "build")
@@ -205,8 +209,6 @@ namespace QuavaNex.VisualStudio.Stubs
             else if (args.Length == 1 && args[0] == "browse")
             {
                 ui.ShowObjectBrowser();
-                foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !f.Modal))
-                    user.Describe(form);
                 return;
             }
             var workspace = ui.WorkspaceService;
