@@ -1,0 +1,172 @@
+namespace QuavaNex.VisualStudio.ADLProvider.Tests
+{
+    using System.IO;
+    using System.Linq;
+    using System.Windows.Forms;
+    using Microsoft.VisualStudio.Shell.Interop;
+    using QuavaNex.VisualStudio.ADELEWSViewUI;
+    using Xunit;
+    using CmdId = QuavaNex.VisualStudio.ADLProvider.GuidList.AdlProviderCmdId;
+
+    /// <summary>
+    /// The menu commands on Solution Explorer's selection, as Visual Studio's stand-in runs them.
+    /// </summary>
+    public sealed class MenuTests : HostTest
+    {
+        [Theory]
+        [InlineData(null)]
+        [InlineData("changed\n")]
+        public void CheckOutTakesTheFileAsItIsOnDisk(string changed)
+        {
+            if (changed != null)
+                Workspace.Write("in.cs", changed);
+            Open("in.cs");
+            Host.Exec(CmdId.icmdCheckout);
+
+            Assert.Equal(2, Status("in.cs"));
+            Assert.False(Workspace.IsReadOnly("in.cs"));
+            Assert.Equal(changed ?? "in.cs\n", File.ReadAllText(Full("in.cs")).Replace("\r", ""));
+            Assert.Equal(VsStateIcon.STATEICON_CHECKEDOUT, Glyph("in.cs"));
+        }
+
+        [Fact]
+        public void MakePrivate()
+        {
+            Open("in.cs");
+            Host.Exec(CmdId.icmdPriv);
+
+            Assert.Equal(4, Status("in.cs"));
+            Assert.False(Workspace.IsReadOnly("in.cs"));
+            Assert.Equal(VsStateIcon.STATEICON_CHECKEDOUTSHAREDOTHER, Glyph("in.cs"));
+        }
+
+        [Theory]
+        [InlineData("out.cs", "Yes", 1)]
+        [InlineData("priv.cs", "Yes", 1)]
+        [InlineData("out.cs", "No", 2)]
+        public void UndoCheckOutOnceConfirmed(string file, string answer, int status)
+        {
+            Open(file);
+            UiDriver.Answer(answer);
+            Host.Exec(CmdId.icmdUnCheckout);
+
+            Assert.Equal(status, Status(file));
+            Assert.Equal(status == 1, Workspace.IsReadOnly(file));
+            Assert.Equal(status == 1 ? VsStateIcon.STATEICON_CHECKEDIN : VsStateIcon.STATEICON_CHECKEDOUT, Glyph(file));
+        }
+
+        [Fact]
+        public void CheckIn()
+        {
+            Workspace.Write("out.cs", "v2\n");
+            Open("out.cs");
+            Host.Exec(CmdId.icmdCheckin);
+
+            Assert.Equal(1, Status("out.cs"));
+            Assert.True(Workspace.IsReadOnly("out.cs"));
+            Assert.StartsWith("2 ", Workspace.Adl("hist out.cs").Split('\n')[1]);
+            Assert.Equal(VsStateIcon.STATEICON_CHECKEDIN, Glyph("out.cs"));
+        }
+
+        [Theory]
+        [InlineData("Yes", "out.cs\n")]
+        [InlineData("No", "lost\n")]
+        public void ForgetLocalChangesOnceConfirmed(string answer, string content)
+        {
+            Workspace.Write("out.cs", "lost\n");
+            Open("out.cs");
+            UiDriver.Answer(answer);
+            Host.Exec(CmdId.icmdForget);
+
+            Assert.Equal(content, File.ReadAllText(Full("out.cs")).Replace("\r", ""));
+        }
+
+        [Fact]
+        public void AddToSourceControl()
+        {
+            Open("free.cs");
+            Host.Exec(CmdId.icmdAddToSourceControl);
+
+            Assert.Equal(1, Status("free.cs"));
+            Assert.Equal(VsStateIcon.STATEICON_CHECKEDIN, Glyph("free.cs"));
+        }
+
+        [Fact]
+        public void RemoveFromSourceControlOnceConfirmed()
+        {
+            Open("in.cs");
+            UiDriver.Answer("Yes");
+            Host.Exec(CmdId.icmdRmv);
+
+            Assert.Equal(0, Status("in.cs"));
+            Assert.False(AdlAdeleServices.Instance.AdlDico.ContainsKey("in.cs"));
+            Assert.False(File.Exists(Full("in.cs")));
+            Assert.DoesNotContain(Full("in.cs"), Host.Solution.Project.Files);
+        }
+
+        [Fact]
+        public void MoveAsksTheNewNameAndReopensTheFile()
+        {
+            Open("in.cs");
+            Host.Dte.OpenFile(Full("in.cs"), EnvDTE.Constants.vsViewKindPrimary);
+            UiDriver.Answer("OK", form => UiDriver.Find<TextBox>(form, t => true).Text = "sub/moved.cs");
+            Host.Exec(CmdId.icmdMove);
+
+            Assert.Equal(0, Status("in.cs"));
+            Assert.Equal(1, Status("sub/moved.cs"));
+            Assert.True(File.Exists(Full("sub/moved.cs")));
+            Assert.Equal(new[] { Full("sub/moved.cs") }, Host.Dte.OpenFiles);
+        }
+
+        [Theory]
+        [InlineData(CmdId.icmdCompare, "out.cs", "adl diff", "+changed")]
+        [InlineData(CmdId.icmdSCMCompare, "in.cs", "adl diff -prev", "+v2")]
+        [InlineData(CmdId.icmdSCMHistory, "in.cs", "adl hist", "2 ")]
+        public void ComparisonsShowTheEnginesAnswerInAWindow(CmdId command, string file, string title, string text)
+        {
+            Workspace.Write("out.cs", "changed\n");
+            Workspace.Adl("co in.cs");
+            Workspace.Write("in.cs", "v2\n");
+            Workspace.Adl("ci in.cs");
+            Open(file);
+            Host.Exec(command);
+
+            var window = Application.OpenForms.Cast<Form>().Last();
+            var shown = UiDriver.Find<TextBox>(window, t => true).Text;
+            window.Close();
+            Assert.StartsWith(title + " \"", window.Text);
+            Assert.Contains(text, shown);
+        }
+
+        [Theory]
+        [InlineData(CmdId.icmdSynchro, "adl sync", "in.cs\n", 1)]
+        [InlineData(CmdId.icmdSolveMerge, "adl solve_merge", "stale\n", 1)]
+        [InlineData(CmdId.icmdPromote, "adl promote", "stale\n", 8)]
+        public void WorkspaceCommandsRunTheEngine(CmdId command, string line, string content, int status)
+        {
+            Workspace.Adl("unco out.cs");
+            Workspace.Adl("rm_priv priv.cs");
+            Workspace.Write("in.cs", "stale\n");
+            Open();
+            if (command == CmdId.icmdPromote)
+                UiDriver.Answer("Yes");
+            Host.Exec(command);
+
+            Assert.Contains(line + "\n", Shown.ToString().Replace("\r", ""));
+            Assert.Equal(content, File.ReadAllText(Full("in.cs")).Replace("\r", ""));
+            Assert.Equal(status, Status("in.cs"));
+        }
+
+        [Fact]
+        public void ScmWindowShowsTheLogOnceItHasOne()
+        {
+            Open();
+            Host.Exec(CmdId.icmdCheckerSpy);
+            Assert.Same(Host.Dte.SolutionExplorerWindow, Host.Dte.Active);
+
+            Host.Exec(CmdId.icmdSynchro);
+            Host.Exec(CmdId.icmdCheckerSpy);
+            Assert.Same(Host.Dte.OutputToolWindow, Host.Dte.Active);
+        }
+    }
+}
