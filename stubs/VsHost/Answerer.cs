@@ -1,8 +1,10 @@
+// Part of VsHost, which stands in for Visual Studio to host the package on Mono.
 namespace QuavaNex.VisualStudio.Stubs
 {
     using System;
     using System.Linq;
     using System.Reflection;
+    using System.Runtime.ExceptionServices;
     using Castle.DynamicProxy;
 
     /// <summary>
@@ -42,7 +44,7 @@ namespace QuavaNex.VisualStudio.Stubs
             }
             catch (TargetInvocationException e)
             {
-                throw e.InnerException;
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
             for (var i = 0; i < types.Length; i++)
             {

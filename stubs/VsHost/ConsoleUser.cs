@@ -1,3 +1,4 @@
+// Part of VsHost, which stands in for Visual Studio to host the package on Mono.
 namespace QuavaNex.VisualStudio.Stubs
 {
     using System;

@@ -1,3 +1,4 @@
+// Part of VsHost, which stands in for Visual Studio to host the package on Mono.
 namespace QuavaNex.VisualStudio.Stubs
 {
     using System;
@@ -10,9 +11,9 @@ namespace QuavaNex.VisualStudio.Stubs
     using Microsoft.VisualStudio;
 
     /// <summary>
-    /// Stands in for Visual Studio's automation model (DTE, also DTE2): Solution Explorer over the
-    /// host's selection, the Output window and its panes, the open files and the active window,
-    /// item operations and the few commands the package runs by name.
+    /// Stands in for Visual Studio's automation model (DTE, also DTE2): Solution Explorer, the
+    /// Output window and its panes, the open files and the active window, the selected items, item
+    /// operations and the few commands the package runs by name.
     /// </summary>
     public sealed class Dte
     {
@@ -141,10 +142,6 @@ namespace QuavaNex.VisualStudio.Stubs
         {
             switch (CommandName)
             {
-                case "File.Close":
-                    if (_documents.Count > 0)
-                        Close(_documents.Last());
-                    break;
                 case "View.SolutionExplorer":
                     Activate(SolutionExplorerWindow);
                     break;
@@ -176,7 +173,7 @@ namespace QuavaNex.VisualStudio.Stubs
         /// </summary>
         public UIHierarchy get_SolutionExplorer()
         {
-            return Answerer.Create<UIHierarchy>(new Explorer(this, _host));
+            return Answerer.Create<UIHierarchy>(new Explorer(this));
         }
 
         public OutputWindow get_OutputWindow()
@@ -279,52 +276,20 @@ namespace QuavaNex.VisualStudio.Stubs
         }
 
         /// <summary>
-        /// Solution Explorer (UIHierarchy) and its selected nodes (UIHierarchyItem).
+        /// Solution Explorer (UIHierarchy).
         /// </summary>
         public sealed class Explorer
         {
             private readonly Dte _dte;
-            private readonly VsHost _host;
 
-            public Explorer(Dte dte, VsHost host)
+            public Explorer(Dte dte)
             {
                 _dte = dte;
-                _host = host;
             }
 
             public Window get_Parent()
             {
                 return _dte.SolutionExplorerWindow.Window;
-            }
-
-            public object get_SelectedItems()
-            {
-                return _host.Selection.Select(item => Answerer.Create<UIHierarchyItem>(new Node(_host, item.pHier, item.itemid))).ToArray();
-            }
-        }
-
-        /// <summary>
-        /// A Solution Explorer node; a file's node holds its project item.
-        /// </summary>
-        public sealed class Node
-        {
-            private readonly string _file;
-            private readonly string _name;
-
-            public Node(VsHost host, object hierarchy, uint itemid)
-            {
-                _file = itemid == VSConstants.VSITEMID_ROOT ? null : host.Solution.Project.File(itemid);
-                _name = _file != null ? Path.GetFileName(_file) : hierarchy == host.Solution.Proxy ? Path.GetFileNameWithoutExtension(host.Solution.FileName) : "Workspace";
-            }
-
-            public string get_Name()
-            {
-                return _name;
-            }
-
-            public object get_Object()
-            {
-                return _file == null ? null : Answerer.Create<ProjectItem>(new FileItem(_file));
             }
         }
 
@@ -343,11 +308,6 @@ namespace QuavaNex.VisualStudio.Stubs
             public string get_Kind()
             {
                 return Constants.vsProjectItemKindPhysicalFile;
-            }
-
-            public string get_Name()
-            {
-                return Path.GetFileName(_file);
             }
 
             public short get_FileCount()
@@ -378,11 +338,6 @@ namespace QuavaNex.VisualStudio.Stubs
                 _items = items;
             }
 
-            public int get_Count()
-            {
-                return _items.Count;
-            }
-
             public IEnumerator GetEnumerator()
             {
                 return _items.GetEnumerator();
@@ -403,19 +358,9 @@ namespace QuavaNex.VisualStudio.Stubs
                 _host = host;
             }
 
-            public Window get_Parent()
-            {
-                return _dte.OutputToolWindow.Window;
-            }
-
             public OutputWindowPanes get_OutputWindowPanes()
             {
                 return Answerer.Create<OutputWindowPanes>(this);
-            }
-
-            public int get_Count()
-            {
-                return _dte._panes.Count;
             }
 
             public IEnumerator GetEnumerator()
@@ -427,18 +372,6 @@ namespace QuavaNex.VisualStudio.Stubs
             {
                 var pane = new Pane(_host, Name);
                 _dte._panes.Add(pane);
-                return pane.Proxy;
-            }
-
-            /// <summary>
-            /// A pane by its name or its place from 1.
-            /// </summary>
-            public OutputWindowPane Item(object index)
-            {
-                var name = index as string;
-                var pane = name != null ? _dte._panes.FirstOrDefault(p => p.Name == name) : _dte._panes.ElementAtOrDefault(Convert.ToInt32(index) - 1);
-                if (pane == null)
-                    throw new ArgumentException("No pane " + index);
                 return pane.Proxy;
             }
         }
@@ -464,14 +397,6 @@ namespace QuavaNex.VisualStudio.Stubs
             public void OutputString(string Text)
             {
                 _host.Output.Write(Text);
-            }
-
-            public void Activate()
-            {
-            }
-
-            public void Clear()
-            {
             }
         }
     }
