@@ -31,9 +31,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
                 Assert.Equal(SourceControlStatus.SCS_CHECKEDIN, storage.GetFileStatus(ws.FullPath("a.cs")));
                 Assert.True(ws.IsReadOnly("a.cs"));
 
-                // The engine layer has already moved the status when the storage's own Add/Remove on
-                // the dictionary runs, which then throws (left to the lead); the move itself is checked.
-                Record.Exception(() => storage.RenameFileInStorage(ws.FullPath("old.cs"), ws.FullPath("new.cs")));
+                Assert.True(storage.RenameFileInStorage(ws.FullPath("old.cs"), ws.FullPath("new.cs")));
                 Assert.Equal("1 a.cs\n1 new.cs\n1 sub/b.cs\n", ws.Adl("ls"));
                 Assert.True(File.Exists(ws.FullPath("new.cs")));
                 Assert.Equal(SourceControlStatus.SCS_CHECKEDIN, storage.GetFileStatus(ws.FullPath("new.cs")));
