@@ -678,6 +678,8 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                     fileToEditOn = Path.GetFileName( fileToEditOn );
                                     using ( var diag = new DlgQueryEditCheckedInFile( fileToEditOn ) ) {
                                         if ( ( rgfQueryEdit & 4u ) != 0 ) {
+                                            // Silent mode: no dialog, the file is checked out.
+                                            diagResult = DialogResult.OK;
                                             diag.Answer = ( int ) UserQueryAnswers.Checkout;
                                         } else {
                                             // Checkout policy 0 shows the dialog, 1 checks out, 4

@@ -29,6 +29,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         [InlineData(0, 0u, "Private check out", 0u, 1u, 4)]
         [InlineData(0, 0u, "Cancel", 1u, 0u, 1)]
         [InlineData(0, 16u, null, 1u, 320u, 1)]
+        [InlineData(0, 4u, null, 0u, 1u, 2)]
         public void EditingACheckedInFileFollowsThePolicy(int policy, uint flags, string choice, uint verdict, uint info, int status)
         {
             Open();
