@@ -3,6 +3,7 @@ namespace QuavaNex.VisualStudio.ADELEWSViewUI
     using System;
     using System.Drawing;
     using System.Windows.Forms;
+    using QuavaNex.VisualStudio.CATWSDialog;
 
     /// <summary>
     /// Asks what to do with a checked-in file: check it out, check it out privately or the third
@@ -18,13 +19,7 @@ namespace QuavaNex.VisualStudio.ADELEWSViewUI
 
         protected DlgQueryCheckedInFile(string title, string questionText, string otherText, UserQueryAnswers otherAnswer)
         {
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(380, 170);
+            DialogForms.SetUp(this, title, 380, 170);
 
             var question = new Label();
             question.Text = questionText;
@@ -36,17 +31,8 @@ namespace QuavaNex.VisualStudio.ADELEWSViewUI
             _privateCheckOutChoice = NewChoice("Private check out", UserQueryAnswers.PrivateCheckOut, 76);
             _otherChoice = NewChoice(otherText, otherAnswer, 102);
 
-            var okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
-            okButton.Location = new Point(212, 136);
-            okButton.Size = new Size(75, 23);
-
-            _cancelButton = new Button();
-            _cancelButton.Text = "Cancel";
-            _cancelButton.DialogResult = DialogResult.Cancel;
-            _cancelButton.Location = new Point(293, 136);
-            _cancelButton.Size = new Size(75, 23);
+            var okButton = DialogForms.NewButton("OK", DialogResult.OK, 212, 136);
+            _cancelButton = DialogForms.NewButton("Cancel", DialogResult.Cancel, 293, 136);
 
             Controls.Add(question);
             Controls.Add(_checkOutChoice);

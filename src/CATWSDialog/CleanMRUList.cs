@@ -15,13 +15,7 @@ namespace QuavaNex.VisualStudio.CATWSDialog
 
         public CleanMRUList(List<WsOpenInfo> workspaces)
         {
-            Text = "Clean recent workspaces list";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(440, 260);
+            DialogForms.SetUp(this, "Clean recent workspaces list", 440, 260);
 
             var label = new Label();
             label.Text = "Check the workspaces to remove from the list:";
@@ -36,17 +30,8 @@ namespace QuavaNex.VisualStudio.CATWSDialog
             _workspaceList.Location = new Point(12, 38);
             _workspaceList.Size = new Size(416, 176);
 
-            var okButton = new Button();
-            okButton.Text = "OK";
-            okButton.DialogResult = DialogResult.OK;
-            okButton.Location = new Point(272, 226);
-            okButton.Size = new Size(75, 23);
-
-            var cancelButton = new Button();
-            cancelButton.Text = "Cancel";
-            cancelButton.DialogResult = DialogResult.Cancel;
-            cancelButton.Location = new Point(353, 226);
-            cancelButton.Size = new Size(75, 23);
+            var okButton = DialogForms.NewButton("OK", DialogResult.OK, 272, 226);
+            var cancelButton = DialogForms.NewButton("Cancel", DialogResult.Cancel, 353, 226);
 
             Controls.Add(label);
             Controls.Add(_workspaceList);

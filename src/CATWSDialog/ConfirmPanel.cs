@@ -11,13 +11,7 @@ namespace QuavaNex.VisualStudio.CATWSDialog
     {
         private ConfirmPanel(string title, string question, string details)
         {
-            Text = title;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            ClientSize = new Size(440, 260);
+            DialogForms.SetUp(this, title, 440, 260);
 
             var questionLabel = new Label();
             questionLabel.Text = question;
@@ -33,17 +27,8 @@ namespace QuavaNex.VisualStudio.CATWSDialog
             detailsBox.Location = new Point(12, 54);
             detailsBox.Size = new Size(416, 160);
 
-            var yesButton = new Button();
-            yesButton.Text = "Yes";
-            yesButton.DialogResult = DialogResult.Yes;
-            yesButton.Location = new Point(272, 226);
-            yesButton.Size = new Size(75, 23);
-
-            var noButton = new Button();
-            noButton.Text = "No";
-            noButton.DialogResult = DialogResult.No;
-            noButton.Location = new Point(353, 226);
-            noButton.Size = new Size(75, 23);
+            var yesButton = DialogForms.NewButton("Yes", DialogResult.Yes, 272, 226);
+            var noButton = DialogForms.NewButton("No", DialogResult.No, 353, 226);
 
             Controls.Add(questionLabel);
             Controls.Add(detailsBox);
