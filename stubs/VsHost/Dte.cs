@@ -152,6 +152,10 @@ namespace QuavaNex.VisualStudio.Stubs
                 case "Window.Hide":
                     _active.Visible = false;
                     break;
+                case "File.Close":
+                    if (_documents.Count > 0)
+                        Close(_documents.Last());
+                    break;
                 default:
                     throw new ArgumentException("Command \"" + CommandName + "\" is not available.");
             }
@@ -291,6 +295,34 @@ namespace QuavaNex.VisualStudio.Stubs
             {
                 return _dte.SolutionExplorerWindow.Window;
             }
+
+            /// <summary>
+            /// The selected nodes, in the selection's order.
+            /// </summary>
+            public object get_SelectedItems()
+            {
+                return _dte._host.Selection.Select(item => Answerer.Create<UIHierarchyItem>(new Node(item))).ToArray();
+            }
+        }
+
+        /// <summary>
+        /// A node of Solution Explorer (UIHierarchyItem); its object is its project item.
+        /// </summary>
+        public sealed class Node
+        {
+            private readonly Microsoft.VisualStudio.Shell.Interop.VSITEMSELECTION _item;
+
+            public Node(Microsoft.VisualStudio.Shell.Interop.VSITEMSELECTION item)
+            {
+                _item = item;
+            }
+
+            public object get_Object()
+            {
+                object extObject;
+                _item.pHier.GetProperty(_item.itemid, (int)Microsoft.VisualStudio.Shell.Interop.__VSHPROPID.VSHPROPID_ExtObject, out extObject);
+                return extObject;
+            }
         }
 
         /// <summary>
@@ -327,7 +359,35 @@ namespace QuavaNex.VisualStudio.Stubs
         }
 
         /// <summary>
-        /// SelectedItems.
+        /// A virtual folder's project item (ProjectItem): its project items are its files'.
+        /// </summary>
+        public sealed class FolderItem
+        {
+            private readonly List<string> _files;
+
+            public FolderItem(List<string> files)
+            {
+                _files = files;
+            }
+
+            public string get_Kind()
+            {
+                return Constants.vsProjectItemKindVirtualFolder;
+            }
+
+            public short get_FileCount()
+            {
+                return (short)_files.Count;
+            }
+
+            public ProjectItems get_ProjectItems()
+            {
+                return Answerer.Create<ProjectItems>(new Items(_files.Select(file => Answerer.Create<ProjectItem>(new FileItem(file))).ToList()));
+            }
+        }
+
+        /// <summary>
+        /// SelectedItems, and a virtual folder's ProjectItems.
         /// </summary>
         public sealed class Items
         {

@@ -13,13 +13,16 @@ namespace QuavaNex.VisualStudio.Stubs
     /// <summary>
     /// Stands in for a Visual Studio project: one project over the workspace's files (its .adl
     /// store and the solution file left out), as IVsHierarchy, IVsSccProject2 and IVsProject2.
-    /// Its root holds the files as leaves; it keeps each file's glyph as the provider gives it.
+    /// Its root holds the files as leaves and the virtual folders that hold some of them; it keeps
+    /// each file's glyph as the provider gives it.
     /// </summary>
     public sealed class Project
     {
         private readonly VsHost _host;
         private readonly SortedDictionary<uint, string> _files = new SortedDictionary<uint, string>();
         private readonly Dictionary<uint, VsStateIcon> _glyphs = new Dictionary<uint, VsStateIcon>();
+        private readonly Dictionary<uint, string> _folders = new Dictionary<uint, string>();
+        private readonly Dictionary<uint, uint> _parents = new Dictionary<uint, uint>();
         private uint _nextId = 1;
 
         public Project(VsHost host)
@@ -46,9 +49,12 @@ namespace QuavaNex.VisualStudio.Stubs
             get { return _files.Values; }
         }
 
+        /// <summary>
+        /// A file's or a virtual folder's item id.
+        /// </summary>
         public uint ItemId(string file)
         {
-            foreach (var pair in _files)
+            foreach (var pair in _files.Concat(_folders))
             {
                 if (string.Equals(pair.Value, file, StringComparison.OrdinalIgnoreCase))
                     return pair.Key;
@@ -75,6 +81,18 @@ namespace QuavaNex.VisualStudio.Stubs
             _files[_nextId++] = file;
         }
 
+        /// <summary>
+        /// Puts project files into a new virtual folder at the root. The folder is named by a path
+        /// as files are, though it has no folder on disk nor file of its own.
+        /// </summary>
+        public void AddFolder(string folder, params string[] files)
+        {
+            var itemid = _nextId++;
+            _folders[itemid] = folder;
+            foreach (var file in files)
+                _parents[ItemId(file)] = itemid;
+        }
+
         public void Remove(string file)
         {
             var itemid = ItemId(file);
@@ -99,25 +117,29 @@ namespace QuavaNex.VisualStudio.Stubs
 
         /// <summary>
         /// The walk from the root (first child, next sibling, expandable; item ids come boxed as
-        /// Int32) and a file's project item.
+        /// Int32) and a file's or a virtual folder's project item.
         /// </summary>
         public int GetProperty(uint itemid, int propid, out object pvar)
         {
-            var ids = _files.Keys.ToList();
             switch ((__VSHPROPID)propid)
             {
                 case __VSHPROPID.VSHPROPID_FirstChild:
-                    pvar = (int)(itemid == VSConstants.VSITEMID_ROOT && ids.Count > 0 ? ids[0] : VSConstants.VSITEMID_NIL);
+                    var children = Children(itemid);
+                    pvar = (int)(children.Count > 0 ? children[0] : VSConstants.VSITEMID_NIL);
                     return VSConstants.S_OK;
                 case __VSHPROPID.VSHPROPID_NextSibling:
+                    var ids = Children(Parent(itemid));
                     var next = ids.IndexOf(itemid) + 1;
                     pvar = (int)(next > 0 && next < ids.Count ? ids[next] : VSConstants.VSITEMID_NIL);
                     return VSConstants.S_OK;
                 case __VSHPROPID.VSHPROPID_Expandable:
-                    pvar = itemid == VSConstants.VSITEMID_ROOT ? 1 : 0;
+                    pvar = itemid == VSConstants.VSITEMID_ROOT || _folders.ContainsKey(itemid) ? 1 : 0;
                     return VSConstants.S_OK;
                 case __VSHPROPID.VSHPROPID_ExtObject:
-                    pvar = _files.ContainsKey(itemid) ? Answerer.Create<EnvDTE.ProjectItem>(new Dte.FileItem(_files[itemid])) : null;
+                    if (_folders.ContainsKey(itemid))
+                        pvar = Answerer.Create<EnvDTE.ProjectItem>(new Dte.FolderItem(Children(itemid).Select(File).ToList()));
+                    else
+                        pvar = _files.ContainsKey(itemid) ? Answerer.Create<EnvDTE.ProjectItem>(new Dte.FileItem(_files[itemid])) : null;
                     return pvar == null ? VSConstants.DISP_E_MEMBERNOTFOUND : VSConstants.S_OK;
                 default:
                     pvar = null;
@@ -126,6 +148,20 @@ namespace QuavaNex.VisualStudio.Stubs
         }
 
         #endregion
+
+        /// <summary>
+        /// The files and virtual folders under the node, in item id order.
+        /// </summary>
+        private List<uint> Children(uint itemid)
+        {
+            return _files.Keys.Concat(_folders.Keys).Where(id => Parent(id) == itemid).OrderBy(id => id).ToList();
+        }
+
+        private uint Parent(uint itemid)
+        {
+            uint parent;
+            return _parents.TryGetValue(itemid, out parent) ? parent : VSConstants.VSITEMID_ROOT;
+        }
 
         #region IVsSccProject2
 

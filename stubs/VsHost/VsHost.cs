@@ -118,7 +118,7 @@ namespace QuavaNex.VisualStudio.Stubs
 
         /// <summary>
         /// Selects nodes in Solution Explorer and makes it the active window: workspace-relative
-        /// files, "*" for the project, nothing for the solution.
+        /// files or virtual folders, "*" for the project, nothing for the solution.
         /// </summary>
         public void Select(params string[] names)
         {
