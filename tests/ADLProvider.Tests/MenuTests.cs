@@ -29,6 +29,41 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.Equal(VsStateIcon.STATEICON_CHECKEDOUT, Glyph("in.cs"));
         }
 
+        /// <summary>
+        /// Enough files for two batches; the first one changed on disk, so every batch goes with
+        /// -no_check.
+        /// </summary>
+        [Fact]
+        public void CheckOutInBatchesTakesAChangedFile()
+        {
+            var files = Enumerable.Range(10, 20).Select(i => new string('f', 60) + i + ".cs").ToArray();
+            foreach (var file in files)
+            {
+                Workspace.Write(file, file + "\n");
+                Workspace.Adl("mk_elem " + file);
+            }
+            Workspace.Write(files[0], "changed\n");
+            Open(files);
+            Host.Exec(CmdId.icmdCheckout);
+
+            Assert.All(files, file => Assert.Equal(2, Status(file)));
+            Assert.Equal("changed\n", File.ReadAllText(Full(files[0])));
+        }
+
+        /// <summary>
+        /// Each selected node is asked whether it is a virtual folder, not only the first one.
+        /// </summary>
+        [Fact]
+        public void AFileSelectedAfterAVirtualFolderIsPartOfTheSelection()
+        {
+            Open();
+            Host.Solution.Project.AddFolder(Full("Sources"), Full("free.cs"));
+            Host.Select("Sources", "in.cs");
+            Host.Exec(CmdId.icmdCheckout);
+
+            Assert.Equal(2, Status("in.cs"));
+        }
+
         [Fact]
         public void MakePrivate()
         {
@@ -104,18 +139,29 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.DoesNotContain(Full("in.cs"), Host.Solution.Project.Files);
         }
 
-        [Fact]
-        public void MoveAsksTheNewNameAndReopensTheFile()
+        /// <summary>
+        /// The file moved is the active document, or the one selected in Solution Explorer while
+        /// out.cs is the active document; out.cs stays open.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void MoveAsksTheNewNameAndReopensTheFile(bool otherActive)
         {
             Open("in.cs");
             Host.Dte.OpenFile(Full("in.cs"), EnvDTE.Constants.vsViewKindPrimary);
+            if (otherActive)
+            {
+                Host.Dte.OpenFile(Full("out.cs"), EnvDTE.Constants.vsViewKindPrimary);
+                Host.Dte.SolutionExplorerWindow.Activate();
+            }
             UiDriver.Answer("OK", form => UiDriver.Find<TextBox>(form, t => true).Text = "sub/moved.cs");
             Host.Exec(CmdId.icmdMove);
 
             Assert.Equal(0, Status("in.cs"));
             Assert.Equal(1, Status("sub/moved.cs"));
             Assert.True(File.Exists(Full("sub/moved.cs")));
-            Assert.Equal(new[] { Full("sub/moved.cs") }, Host.Dte.OpenFiles);
+            Assert.Equal(otherActive ? new[] { Full("out.cs"), Full("sub/moved.cs") } : new[] { Full("sub/moved.cs") }, Host.Dte.OpenFiles);
         }
 
         [Theory]
