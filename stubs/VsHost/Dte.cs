@@ -152,10 +152,6 @@ namespace QuavaNex.VisualStudio.Stubs
                 case "Window.Hide":
                     _active.Visible = false;
                     break;
-                case "File.Close":
-                    if (_documents.Count > 0)
-                        Close(_documents.Last());
-                    break;
                 default:
                     throw new ArgumentException("Command \"" + CommandName + "\" is not available.");
             }
@@ -294,34 +290,6 @@ namespace QuavaNex.VisualStudio.Stubs
             public Window get_Parent()
             {
                 return _dte.SolutionExplorerWindow.Window;
-            }
-
-            /// <summary>
-            /// The selected nodes, in the selection's order.
-            /// </summary>
-            public object get_SelectedItems()
-            {
-                return _dte._host.Selection.Select(item => Answerer.Create<UIHierarchyItem>(new Node(item))).ToArray();
-            }
-        }
-
-        /// <summary>
-        /// A node of Solution Explorer (UIHierarchyItem); its object is its project item.
-        /// </summary>
-        public sealed class Node
-        {
-            private readonly Microsoft.VisualStudio.Shell.Interop.VSITEMSELECTION _item;
-
-            public Node(Microsoft.VisualStudio.Shell.Interop.VSITEMSELECTION item)
-            {
-                _item = item;
-            }
-
-            public object get_Object()
-            {
-                object extObject;
-                _item.pHier.GetProperty(_item.itemid, (int)Microsoft.VisualStudio.Shell.Interop.__VSHPROPID.VSHPROPID_ExtObject, out extObject);
-                return extObject;
             }
         }
 
