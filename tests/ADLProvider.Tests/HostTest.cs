@@ -14,12 +14,6 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     {
         private readonly int _policy = Settings1.Default.CheckoutPolicy;
 
-        static HostTest()
-        {
-            // The recent workspaces are saved under the application data folder: not the user's.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "adlhost-config-" + Guid.NewGuid().ToString("N")));
-        }
-
         protected HostTest()
         {
             Workspace = new TestWorkspace("in.cs", "out.cs", "priv.cs", "free.cs");

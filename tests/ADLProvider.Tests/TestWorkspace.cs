@@ -12,7 +12,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     using QuavaNex.VisualStudio.CATSCMBase;
 
     /// <summary>
-    /// A workspace folder of the test's own, current for the engine layer, with stubs/adl on PATH.
+    /// A workspace folder of the test's own, current for the engine layer, with stubs/adl on PATH
+    /// and the recent workspaces saved under a temporary application data folder, not the user's.
     /// </summary>
     public sealed class TestWorkspace : IDisposable
     {
@@ -23,6 +24,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
                 dir = dir.Parent;
             if (dir != null)
                 Environment.SetEnvironmentVariable("PATH", System.IO.Path.Combine(dir.FullName, "stubs") + System.IO.Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "adlws-config-" + Guid.NewGuid().ToString("N")));
         }
 
         public TestWorkspace(params string[] files)

@@ -18,12 +18,6 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     /// </summary>
     public class WorkspaceTests
     {
-        static WorkspaceTests()
-        {
-            // The recent workspaces are saved under the application data folder: not the user's.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "adlws-config-" + Guid.NewGuid().ToString("N")));
-        }
-
         private static ScmWorkspaceUIService NewService()
         {
             return new ScmWorkspaceUIService(new MessageService(), new WorkspaceService(new FileService(), new ScmClientLegacyService()));
