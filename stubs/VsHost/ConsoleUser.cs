@@ -36,12 +36,17 @@ namespace QuavaNex.VisualStudio.Stubs
                 return;
             var outer = _answering;
             _answering = form;
+            // Mono's timer does not tick again while its Tick runs: a window opened from this one needs a timer of its own.
+            var inner = new Timer { Interval = 50 };
+            inner.Tick += OnTick;
+            inner.Start();
             try
             {
                 Answer(form);
             }
             finally
             {
+                inner.Dispose();
                 _answering = outer;
             }
         }

@@ -152,10 +152,11 @@ namespace QuavaNex.VisualStudio.Stubs
         }
 
         /// <summary>
-        /// The editor's question before the first change of an open file.
+        /// The file opened in its editor, then the editor's question before its first change.
         /// </summary>
         private static void Edit(VsHost host, string file)
         {
+            host.Dte.Proxy.ItemOperations.OpenFile(file, EnvDTE.Constants.vsViewKindPrimary);
             uint verdict, info;
             ((IVsQueryEditQuerySave2)host.Provider).QueryEditFiles(0, 1, new[] { file }, new uint[1], null, out verdict, out info);
             Console.WriteLine("Edit " + host.Relative(file) + ": " + (verdict == (uint)tagVSQueryEditResult.QER_EditOK ? "allowed" : "refused")
