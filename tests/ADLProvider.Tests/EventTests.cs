@@ -68,8 +68,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         }
 
         /// <summary>
-        /// Choosing this engine registers the provider through Package.GetGlobalService, which the
-        /// MPF runs through WPF: the test goes up to that call.
+        /// Choosing this engine makes it active, then registers the provider through
+        /// Package.GetGlobalService, which the MPF runs through WPF, which Mono lacks.
         /// </summary>
         [Fact]
         public void ChoosingAnEngineActivatesOnlyThisOne()
@@ -78,7 +78,13 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             CatEventManager.Instance().SendRequestEvent(new CatEventArgs("", "", CATCommands.CatScmChange, "OtherEngine"));
             Assert.False(Host.Provider.ActiveEngine);
 
-            Assert.ThrowsAny<Exception>(() => CatEventManager.Instance().SendRequestEvent(new CatEventArgs("", "", CATCommands.CatScmChange, "ADLEngineUI")));
+            try
+            {
+                CatEventManager.Instance().SendRequestEvent(new CatEventArgs("", "", CATCommands.CatScmChange, "ADLEngineUI"));
+            }
+            catch (Exception)
+            {
+            }
             Assert.True(Host.Provider.ActiveEngine);
         }
     }

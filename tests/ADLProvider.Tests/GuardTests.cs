@@ -30,9 +30,15 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         [InlineData(0, 0u, "Cancel", 1u, 0u, 1)]
         [InlineData(0, 16u, null, 1u, 320u, 1)]
         [InlineData(0, 4u, null, 0u, 1u, 2)]
-        public void EditingACheckedInFileFollowsThePolicy(int policy, uint flags, string choice, uint verdict, uint info, int status)
+        [InlineData(1, 0u, null, 0u, 1u, 2, true)]
+        public void EditingACheckedInFileFollowsThePolicy(int policy, uint flags, string choice, uint verdict, uint info, int status, bool checkedInOutside = false)
         {
+            // Checked out when the solution opens, then checked in outside Visual Studio.
+            if (checkedInOutside)
+                Workspace.Adl("co in.cs");
             Open();
+            if (checkedInOutside)
+                Workspace.Adl("unco in.cs");
             Policy(policy);
             Answer(choice);
             uint gotVerdict, gotInfo;
@@ -98,6 +104,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
 
         [Theory]
         [InlineData("in.cs", false)]
+        [InlineData("out.cs", false)]
+        [InlineData("priv.cs", false)]
         [InlineData("free.cs", true)]
         public void OnlyUncontrolledFilesAreRenamedAndDeleted(string file, bool allowed)
         {

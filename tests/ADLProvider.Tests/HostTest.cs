@@ -1,9 +1,11 @@
 namespace QuavaNex.VisualStudio.ADLProvider.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using Microsoft.VisualStudio.Shell.Interop;
     using QuavaNex.VisualStudio.ADELEWSViewUI.Properties;
+    using QuavaNex.VisualStudio.CATWSInterop;
     using QuavaNex.VisualStudio.Stubs;
 
     /// <summary>
@@ -13,6 +15,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     public abstract class HostTest : IDisposable
     {
         private readonly int _policy = Settings1.Default.CheckoutPolicy;
+        private readonly string _responsible = Settings1.Default.Responsible;
 
         protected HostTest()
         {
@@ -23,6 +26,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Workspace.Adl("co out.cs");
             Workspace.Adl("mk_priv priv.cs");
             Shown = new StringWriter();
+            Executed = new List<string>();
+            ScmEventManager.Instance().ScmCommandExecuted += Record;
         }
 
         protected TestWorkspace Workspace { get; private set; }
@@ -33,6 +38,11 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         /// What the host showed.
         /// </summary>
         protected StringWriter Shown { get; private set; }
+
+        /// <summary>
+        /// The commands the engine executed, each with its elements, the workspace folder as ~.
+        /// </summary>
+        protected List<string> Executed { get; private set; }
 
         /// <summary>
         /// Starts the host: the package is loaded. The answers are the lines typed at its questions.
@@ -80,11 +90,18 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Settings1.Default.CheckoutPolicy = policy;
         }
 
+        private void Record(object sender, ScmEventArgs e)
+        {
+            Executed.Add(e.ScmCmdId + " " + ((ScmActionEventArgs)e).ElementPath.Replace(Workspace.Path, "~"));
+        }
+
         public void Dispose()
         {
+            ScmEventManager.Instance().ScmCommandExecuted -= Record;
             if (Host != null)
                 Host.Dispose();
             Settings1.Default.CheckoutPolicy = _policy;
+            Settings1.Default.Responsible = _responsible;
             Workspace.Dispose();
         }
     }

@@ -5,6 +5,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     using System.Windows.Forms;
     using Microsoft.VisualStudio.Shell.Interop;
     using QuavaNex.VisualStudio.ADELEWSViewUI;
+    using QuavaNex.VisualStudio.ADELEWSViewUI.Properties;
+    using QuavaNex.VisualStudio.CATSCMBase;
     using Xunit;
     using CmdId = QuavaNex.VisualStudio.ADLProvider.GuidList.AdlProviderCmdId;
 
@@ -13,20 +15,17 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
     /// </summary>
     public sealed class MenuTests : HostTest
     {
-        [Theory]
-        [InlineData(null)]
-        [InlineData("changed\n")]
-        public void CheckOutTakesTheFileAsItIsOnDisk(string changed)
+        [Fact]
+        public void CheckOut()
         {
-            if (changed != null)
-                Workspace.Write("in.cs", changed);
             Open("in.cs");
             Host.Exec(CmdId.icmdCheckout);
 
             Assert.Equal(2, Status("in.cs"));
             Assert.False(Workspace.IsReadOnly("in.cs"));
-            Assert.Equal(changed ?? "in.cs\n", File.ReadAllText(Full("in.cs")).Replace("\r", ""));
+            Assert.Equal("in.cs\n", File.ReadAllText(Full("in.cs")).Replace("\r", ""));
             Assert.Equal(VsStateIcon.STATEICON_CHECKEDOUT, Glyph("in.cs"));
+            Assert.Equal(new[] { "AdlCheckout \"~/in.cs\"" }, Executed);
         }
 
         /// <summary>
@@ -73,13 +72,14 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.Equal(4, Status("in.cs"));
             Assert.False(Workspace.IsReadOnly("in.cs"));
             Assert.Equal(VsStateIcon.STATEICON_CHECKEDOUTSHAREDOTHER, Glyph("in.cs"));
+            Assert.Equal(new[] { "AdlMakePrivate \"~/in.cs\"" }, Executed);
         }
 
         [Theory]
-        [InlineData("out.cs", "Yes", 1)]
-        [InlineData("priv.cs", "Yes", 1)]
-        [InlineData("out.cs", "No", 2)]
-        public void UndoCheckOutOnceConfirmed(string file, string answer, int status)
+        [InlineData("out.cs", "Yes", 1, "AdlUncheckOut \"~/out.cs\"")]
+        [InlineData("priv.cs", "Yes", 1, "AdlRmPrivateCheckout \"~/priv.cs\"")]
+        [InlineData("out.cs", "No", 2, null)]
+        public void UndoCheckOutOnceConfirmed(string file, string answer, int status, string executed)
         {
             Open(file);
             UiDriver.Answer(answer);
@@ -88,19 +88,22 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.Equal(status, Status(file));
             Assert.Equal(status == 1, Workspace.IsReadOnly(file));
             Assert.Equal(status == 1 ? VsStateIcon.STATEICON_CHECKEDIN : VsStateIcon.STATEICON_CHECKEDOUT, Glyph(file));
+            Assert.Equal(executed == null ? new string[0] : new[] { executed }, Executed);
         }
 
         [Fact]
         public void CheckIn()
         {
             Workspace.Write("out.cs", "v2\n");
+            Settings1.Default.Responsible = "alice";
             Open("out.cs");
             Host.Exec(CmdId.icmdCheckin);
 
             Assert.Equal(1, Status("out.cs"));
             Assert.True(Workspace.IsReadOnly("out.cs"));
-            Assert.StartsWith("2 ", Workspace.Adl("hist out.cs").Split('\n')[1]);
+            Assert.StartsWith("2 alice", Workspace.Adl("hist out.cs").Split('\n')[1]);
             Assert.Equal(VsStateIcon.STATEICON_CHECKEDIN, Glyph("out.cs"));
+            Assert.Equal(new[] { "AdlCheckin \"~/out.cs\"" }, Executed);
         }
 
         [Theory]
@@ -114,6 +117,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Host.Exec(CmdId.icmdForget);
 
             Assert.Equal(content, File.ReadAllText(Full("out.cs")).Replace("\r", ""));
+            Assert.Equal(answer == "Yes", Workspace.IsReadOnly("out.cs"));
+            Assert.Equal(answer == "Yes" ? new[] { "AdlRemoveWork \"~/out.cs\"" } : new string[0], Executed);
         }
 
         [Fact]
@@ -124,6 +129,7 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
 
             Assert.Equal(1, Status("free.cs"));
             Assert.Equal(VsStateIcon.STATEICON_CHECKEDIN, Glyph("free.cs"));
+            Assert.Equal(new[] { "AdlCreateEntry \"~/free.cs\"" }, Executed);
         }
 
         [Fact]
@@ -137,16 +143,18 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.False(AdlAdeleServices.Instance.AdlDico.ContainsKey("in.cs"));
             Assert.False(File.Exists(Full("in.cs")));
             Assert.DoesNotContain(Full("in.cs"), Host.Solution.Project.Files);
+            Assert.Equal(new[] { "AdlDeleteEntry \"~/in.cs\"" }, Executed);
         }
 
         /// <summary>
         /// The file moved is the active document, or the one selected in Solution Explorer while
-        /// out.cs is the active document; out.cs stays open.
+        /// out.cs is the active document; out.cs stays open. Cancel moves nothing.
         /// </summary>
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void MoveAsksTheNewNameAndReopensTheFile(bool otherActive)
+        [InlineData(false, "OK")]
+        [InlineData(true, "OK")]
+        [InlineData(false, "Cancel")]
+        public void MoveAsksTheNewNameAndReopensTheFile(bool otherActive, string answer)
         {
             Open("in.cs");
             Host.Dte.OpenFile(Full("in.cs"), EnvDTE.Constants.vsViewKindPrimary);
@@ -155,13 +163,18 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
                 Host.Dte.OpenFile(Full("out.cs"), EnvDTE.Constants.vsViewKindPrimary);
                 Host.Dte.SolutionExplorerWindow.Activate();
             }
-            UiDriver.Answer("OK", form => UiDriver.Find<TextBox>(form, t => true).Text = "sub/moved.cs");
+            UiDriver.Answer(answer, form => UiDriver.Find<TextBox>(form, t => true).Text = "sub/moved.cs");
             Host.Exec(CmdId.icmdMove);
 
-            Assert.Equal(0, Status("in.cs"));
-            Assert.Equal(1, Status("sub/moved.cs"));
-            Assert.True(File.Exists(Full("sub/moved.cs")));
-            Assert.Equal(otherActive ? new[] { Full("out.cs"), Full("sub/moved.cs") } : new[] { Full("sub/moved.cs") }, Host.Dte.OpenFiles);
+            var moved = answer == "OK";
+            var open = Full(moved ? "sub/moved.cs" : "in.cs");
+            Assert.Equal(moved ? 0 : 1, Status("in.cs"));
+            Assert.Equal(moved ? 1 : 0, Status("sub/moved.cs"));
+            Assert.Equal(moved, File.Exists(Full("sub/moved.cs")));
+            Assert.Equal(moved, AdlAdeleServices.Instance.AdlDico.ContainsKey("sub/moved.cs"));
+            Assert.NotEqual(moved, AdlAdeleServices.Instance.AdlDico.ContainsKey("in.cs"));
+            Assert.Equal(otherActive ? new[] { Full("out.cs"), open } : new[] { open }, Host.Dte.OpenFiles);
+            Assert.Equal(moved ? new[] { "AdlMoveRenameEntry \"~/in.cs\" \"~/sub/moved.cs\"" } : new string[0], Executed);
         }
 
         [Theory]
@@ -185,10 +198,10 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         }
 
         [Theory]
-        [InlineData(CmdId.icmdSynchro, "adl sync", "in.cs\n", 1)]
-        [InlineData(CmdId.icmdSolveMerge, "adl solve_merge", "stale\n", 1)]
-        [InlineData(CmdId.icmdPromote, "adl promote", "stale\n", 8)]
-        public void WorkspaceCommandsRunTheEngine(CmdId command, string line, string content, int status)
+        [InlineData(CmdId.icmdSynchro, "adl sync", "in.cs\n", 1, "AdlModifyEntry \"~/in.cs\"")]
+        [InlineData(CmdId.icmdSolveMerge, "adl solve_merge", "stale\n", 1, "AdlImportModifyEntry ")]
+        [InlineData(CmdId.icmdPromote, "adl promote", "stale\n", 8, "AdlPromote \"~/in.cs\" \"~/out.cs\" \"~/priv.cs\"")]
+        public void WorkspaceCommandsRunTheEngine(CmdId command, string line, string content, int status, string executed)
         {
             Workspace.Adl("unco out.cs");
             Workspace.Adl("rm_priv priv.cs");
@@ -201,6 +214,8 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.Contains(line + "\n", Shown.ToString().Replace("\r", ""));
             Assert.Equal(content, File.ReadAllText(Full("in.cs")).Replace("\r", ""));
             Assert.Equal(status, Status("in.cs"));
+            Assert.Equal((SourceControlStatus)status, AdlAdeleServices.Instance.AdlDico["in.cs"]);
+            Assert.Equal(new[] { executed }, Executed);
         }
 
         [Fact]

@@ -81,8 +81,15 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         [InlineData("out.cs", SourceControlStatus.SCS_CHECKEDOUT, VsStateIcon.STATEICON_CHECKEDOUT, __SccStatus.SCC_STATUS_CHECKEDOUT, "Checked out")]
         [InlineData("priv.cs", SourceControlStatus.SCS_PRIVATE, VsStateIcon.STATEICON_CHECKEDOUTSHAREDOTHER, __SccStatus.SCC_STATUS_OUTOTHER, "Private check out")]
         [InlineData("free.cs", SourceControlStatus.SCS_UNCONTROLLED, VsStateIcon.STATEICON_BLANK, __SccStatus.SCC_STATUS_NOTCONTROLLED, "Not in SCM")]
+        [InlineData("in.cs", SourceControlStatus.SCS_PUBLISHED, VsStateIcon.STATEICON_CHECKEDIN, __SccStatus.SCC_STATUS_CONTROLLED, "Checked in")]
         public void GlyphStatusAndTooltipFollowTheEngine(string file, SourceControlStatus engine, VsStateIcon glyph, __SccStatus status, string tooltip)
         {
+            if (engine == SourceControlStatus.SCS_PUBLISHED)
+            {
+                Workspace.Adl("unco out.cs");
+                Workspace.Adl("rm_priv priv.cs");
+                Workspace.Adl("promote");
+            }
             Open();
             var glyphs = new VsStateIcon[1];
             var statuses = new uint[1];

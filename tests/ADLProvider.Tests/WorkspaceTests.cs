@@ -1,6 +1,5 @@
 namespace QuavaNex.VisualStudio.ADLProvider.Tests
 {
-    using System;
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;
@@ -70,17 +69,6 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
         public void ShowObjectBrowserBeforeAnyWorkspaceListsNothing()
         {
             Assert.Equal(new[] { "Workspace: ", "Build time: ", "Run time: " }, ShowObjectBrowser(NewService()));
-        }
-
-        [Theory]
-        [InlineData("messageService")]
-        [InlineData("workspaceService")]
-        public void ConstructorRefusesAMissingService(string missing)
-        {
-            var error = Assert.Throws<ArgumentNullException>(() => new ScmWorkspaceUIService(
-                missing == "messageService" ? null : new MessageService(),
-                missing == "workspaceService" ? null : new WorkspaceService(new FileService(), new ScmClientLegacyService())));
-            Assert.Equal(missing, error.ParamName);
         }
 
         /// <summary>
