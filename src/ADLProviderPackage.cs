@@ -158,13 +158,12 @@ namespace QuavaNex.VisualStudio.ADLProvider
         /// status expects a read-only file; Updated and Private expect a writable one. On a
         /// mismatch the ls-out cache is refreshed and the status is read again. The method returns
         /// false only if the mismatch remains after that refresh. Any other status returns true
-        /// without touching the cache. The file must exist, since File.GetAttributes throws
-        /// otherwise.
+        /// without touching the cache. A file missing on disk counts as writable.
         /// </summary>
         public bool VerifyStatusSynchronization(String filePath)
         {
             SourceControlStatus enumSccStatus = _adlServiceProvider.GetFileStatus(filePath);
-            bool bFileReadOnly = (File.GetAttributes(filePath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
+            bool bFileReadOnly = File.Exists(filePath) && (File.GetAttributes(filePath) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
             switch (enumSccStatus)
             {
                 case SourceControlStatus.SCC_ReadOnly: //ReadOnly
@@ -632,12 +631,13 @@ namespace QuavaNex.VisualStudio.ADLProvider
             string strFilter = "";
             foreach (String selectedFile in enuSelectedFiles)
             {
-                SourceControlStatus enumSccStatus = _adlServiceProvider.GetFileStatus(selectedFile);
                 // Force check Synchronization
                 if (String.IsNullOrEmpty(strFilter) && !VerifyStatusSynchronization(selectedFile))
                 {
                     strFilter = "-no_check";
                 }
+                // Read after the check, which may have refreshed the status
+                SourceControlStatus enumSccStatus = _adlServiceProvider.GetFileStatus(selectedFile);
                 switch (enumSccStatus)
                 {
                     case SourceControlStatus.SCC_ReadOnly:

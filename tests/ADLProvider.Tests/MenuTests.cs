@@ -28,6 +28,18 @@ namespace QuavaNex.VisualStudio.ADLProvider.Tests
             Assert.Equal(new[] { "AdlCheckout \"~/in.cs\"" }, Executed);
         }
 
+        [Fact]
+        public void CheckOutPassesOverAFileMissingOnDisk()
+        {
+            Workspace.Write("gone.cs", "gone\n");
+            Workspace.Adl("mk_elem gone.cs");
+            Open("gone.cs", "in.cs");
+            File.Delete(Full("gone.cs"));
+            Host.Exec(CmdId.icmdCheckout);
+
+            Assert.Equal(2, Status("in.cs"));
+        }
+
         /// <summary>
         /// Enough files for two batches; the first one changed on disk, so every batch goes with
         /// -no_check.
