@@ -1074,7 +1074,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                     String strPath = "";
                     // A virtual folder has no path of its own. The directory of the first member
                     // file that exists on disk stands in for it, and the folder's own files are
-                    // not added.
+                    // not added. A folder with no member file on disk adds nothing.
                     if (prjItem.FileCount > 0)
                     {
                         foreach (ProjectItem files in prjItem.ProjectItems)
@@ -1084,8 +1084,11 @@ namespace QuavaNex.VisualStudio.ADLProvider
                             {
                                 break;
                             }
+                            strPath = "";
                         }
                     }
+                    if (strPath.Length == 0)
+                        continue;
 
                     strPath = Path.GetDirectoryName(strPath);
                     lstFiles.Add(strPath);
