@@ -1177,6 +1177,10 @@ namespace QuavaNex.VisualStudio.ADLProvider
                             {
                                 Marshal.FreeCoTaskMem(pbstrSccFiles1[0].pElems);
                             }
+                            if (pdwSccFiles1[0].cElems != 0)
+                            {
+                                Marshal.FreeCoTaskMem(pdwSccFiles1[0].pElems);
+                            }
                         }
                     }
                     // The string is freed only after its contents were copied and used for
@@ -1187,11 +1191,15 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 {
                 }
             }
-            // The outer pointer array is freed after all elements are read, because the loop reads
-            // through it.
+            // The outer pointer array and the flags are freed after all elements are read, because
+            // the loop reads through them.
             if (pbstrSccFiles[0].cElems != 0)
             {
                 Marshal.FreeCoTaskMem(pbstrSccFiles[0].pElems);
+            }
+            if (pdwSccFiles[0].cElems != 0)
+            {
+                Marshal.FreeCoTaskMem(pdwSccFiles[0].pElems);
             }
             return lstFiles;
         }
