@@ -161,6 +161,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
 
 				WsMRU.Instance.Save();
 			}
+            frm.Dispose();
         }
 
         private void comboBox1_TextChanged(object sender, EventArgs e)

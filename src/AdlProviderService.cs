@@ -129,6 +129,12 @@ namespace QuavaNex.VisualStudio.ADLProvider {
         private void Dispose( bool disposing ) {
             if ( !disposing ) return;
 
+            // detach from the singleton event managers
+            ScmEventManager.Instance().ScmCommandExecuted -= AfterScmEvent;
+            ScmEventManager.Instance().ScmCommandExecuting -= OnScmEvent;
+            ScmEventManager.Instance().RequestScmCommand -= OnScmRequest;
+            CatEventManager.Instance().CmdRequested -= OnCatEventRequest;
+
             // unadvise from events
             if ( 0 != _vsSolutionEventsCookie ) {
                 var vsSolution = ( IVsSolution ) _adlProvider.GetService( typeof ( SVsSolution ) );
