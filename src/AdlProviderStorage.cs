@@ -111,8 +111,10 @@ namespace QuavaNex.VisualStudio.ADLProvider
             {
                 if (this._dico != null)
                 {
-                    // The engine layer has already entered the element under its new name;
-                    // the old entry goes.
+                    // The engine layer has usually entered the element under its new name
+                    // already; the old entry is carried over only where it has not.
+                    if (AdlAdeleServices.Instance.AdlDico.ContainsKey(oldFilename) && !AdlAdeleServices.Instance.AdlDico.ContainsKey(newFilename))
+                        AdlAdeleServices.Instance.AdlDico.Add(newFilename, AdlAdeleServices.Instance.AdlDico[oldFilename]);
                     AdlAdeleServices.Instance.AdlDico.Remove(oldFilename);
                 }
 
