@@ -141,8 +141,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
         {
             get
             {
-                DTE2 cCp4Db2 = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
-                if (cCp4Db2.ToolWindows.SolutionExplorer.Parent == cCp4Db2.ActiveWindow)
+                DTE2 dte = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
+                if (dte.ToolWindows.SolutionExplorer.Parent == dte.ActiveWindow)
                 {
                     return GetSelectedFilesInControlledProjects();
                 }
@@ -309,9 +309,9 @@ namespace QuavaNex.VisualStudio.ADLProvider
         {
             if (!IsThereASolution())
                 return OLECMDF.OLECMDF_DEFHIDEONCTXTMENU;
-            foreach (String @file in AdlSelectionFiles)
+            foreach (String selectedFile in AdlSelectionFiles)
             {
-                var enumSccStatus = _adlServiceProvider.GetFileStatus(@file);
+                var enumSccStatus = _adlServiceProvider.GetFileStatus(selectedFile);
                 if (enumSccStatus == SourceControlStatus.SCC_Updated)
                     return OLECMDF.OLECMDF_ENABLED;
             }
@@ -327,8 +327,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
             if (!IsThereASolution())
                 return OLECMDF.OLECMDF_DEFHIDEONCTXTMENU;
             IList<String> lstGetSelectionFiles = AdlSelectionFiles;
-            return lstGetSelectionFiles.Any(@file => _adlServiceProvider.GetFileStatus(@file) == SourceControlStatus.SCC_ReadOnly ||
-                                                                    _adlServiceProvider.GetFileStatus(@file) == SourceControlStatus.SCC_Private)
+            return lstGetSelectionFiles.Any(selectedFile => _adlServiceProvider.GetFileStatus(selectedFile) == SourceControlStatus.SCC_ReadOnly ||
+                                                                    _adlServiceProvider.GetFileStatus(selectedFile) == SourceControlStatus.SCC_Private)
                 ? OLECMDF.OLECMDF_ENABLED
                 : OLECMDF.OLECMDF_DEFHIDEONCTXTMENU;
         }
@@ -476,8 +476,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
         {
             if (!this.IsThereASolution())
                 return OLECMDF.OLECMDF_DEFHIDEONCTXTMENU;
-            return AdlSelectionFiles.Any(@file =>
-                                         (_adlServiceProvider.GetFileStatus(@file) == SourceControlStatus.SCC_ReadOnly))
+            return AdlSelectionFiles.Any(selectedFile =>
+                                         (_adlServiceProvider.GetFileStatus(selectedFile) == SourceControlStatus.SCC_ReadOnly))
                 ? OLECMDF.OLECMDF_ENABLED
                 : OLECMDF.OLECMDF_DEFHIDEONCTXTMENU;
         }
@@ -676,7 +676,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             if (!IsThereASolution())
                 return;
             IList<String> enuSelectedFiles = AdlSelectionFiles;
-            DTE2 cCp4Db2 = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
+            DTE2 dte = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
             foreach (String selectedFile in enuSelectedFiles)
             {
                 String strRelativePath = CatToolServices.FromFullPathToRelative(selectedFile);
@@ -684,12 +684,12 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 if (String.IsNullOrEmpty(strNewFile))
                     continue;
                 // Close current file if opened
-                if (!cCp4Db2.get_IsOpenFile(EnvDTE.Constants.vsViewKindCode, selectedFile))
+                if (!dte.get_IsOpenFile(EnvDTE.Constants.vsViewKindCode, selectedFile))
                     continue;
                 // Close the document of the moved file, not the active one
-                cCp4Db2.Documents.Item(selectedFile).Close(vsSaveChanges.vsSaveChangesPrompt);
+                dte.Documents.Item(selectedFile).Close(vsSaveChanges.vsSaveChangesPrompt);
                 // Open the new file
-                cCp4Db2.ItemOperations.OpenFile(strNewFile, EnvDTE.Constants.vsViewKindPrimary);
+                dte.ItemOperations.OpenFile(strNewFile, EnvDTE.Constants.vsViewKindPrimary);
             }
         }
 
@@ -848,29 +848,28 @@ namespace QuavaNex.VisualStudio.ADLProvider
             Window scmWindow = AdlAdeleServices.Instance.ScmWindow;
             if (scmWindow != null) scmWindow.Activate();
         }
-        #region ComboBox
+        #region Selection
         /// <summary>
         /// Set of loaded projects that implement IVsSccProject2, used as a set of keys with each
         /// value set to true. The flag 1 restricts enumeration to projects loaded in the solution.
         /// </summary>
         private Hashtable GetLoadedControllableProjectsEnum()
         {
-            Hashtable hashtable = new Hashtable();
+            Hashtable projects = new Hashtable();
             IVsSolution ivsSolution = (IVsSolution)GetService(typeof(SVsSolution));
             Guid empty = Guid.Empty;
             IEnumHierarchies enumHierarchies;
             ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum(1U, ref empty, out enumHierarchies));
-            IVsHierarchy[] array = new IVsHierarchy[1];
-            uint num;
+            IVsHierarchy[] hierarchies = new IVsHierarchy[1];
+            uint fetched;
             // Next returns S_OK (0) with one fetched element per step; anything else ends the
             // enumeration.
-            while (enumHierarchies.Next(1U, array, out num) == 0 && num == 1U)
+            while (enumHierarchies.Next(1U, hierarchies, out fetched) == 0 && fetched == 1U)
             {
-                var intf = array[0] as IVsSccProject2;
-                if (intf != null)
-                    hashtable[array[0]] = true;
+                if (hierarchies[0] is IVsSccProject2)
+                    projects[hierarchies[0]] = true;
             }
-            return hashtable;
+            return projects;
         }
 
         /// <summary>
@@ -890,7 +889,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
         private static Hashtable GetSelectedHierarchies(ref IList<VSITEMSELECTION> sel, out bool solutionSelected)
         {
             solutionSelected = false;
-            Hashtable hashtable = new Hashtable();
+            Hashtable projects = new Hashtable();
             foreach (VSITEMSELECTION selItem in sel)
             {
                 
@@ -908,10 +907,10 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 }
                 if (selItem.pHier != null)
                 {
-                    hashtable[selItem.pHier] = true;
+                    projects[selItem.pHier] = true;
                 }
             }
-            return hashtable;
+            return projects;
         }
 
         /// <summary>
@@ -1041,10 +1040,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 if (_adlServiceProvider.IsProjectControlled(null))
                 {
                     // solution ----> from OnSelectionChange()
-                    var mySccProvider = (IVsHierarchy)GetService(typeof(SVsSolution));    //solution
                     VSITEMSELECTION item;
-                    // ReSharper disable once RedundantCast
-                    item.pHier = (IVsHierarchy) mySccProvider;
+                    item.pHier = (IVsHierarchy)GetService(typeof(SVsSolution));    //solution
                     item.itemid = VSConstants.VSITEMID_ROOT;
                     selectedNodes.Add(item);
                 }
@@ -1052,11 +1049,11 @@ namespace QuavaNex.VisualStudio.ADLProvider
 
             foreach (VSITEMSELECTION item in selectedNodes)
             {
-                var intf = item.pHier as IVsSccProject2;
+                var sccProject = item.pHier as IVsSccProject2;
 
                 // Entries without IVsSccProject2, such as the solution or a null hierarchy,
                 // contribute the solution file path. That path is null when no solution is open.
-                if (intf == null)
+                if (sccProject == null)
                 {
                     lstFiles.Add(SolutionFileName);
                     continue;
@@ -1077,9 +1074,9 @@ namespace QuavaNex.VisualStudio.ADLProvider
                     // not added. A folder with no member file on disk adds nothing.
                     if (prjItem.FileCount > 0)
                     {
-                        foreach (ProjectItem files in prjItem.ProjectItems)
+                        foreach (ProjectItem memberItem in prjItem.ProjectItems)
                         {
-                            strPath = files.get_FileNames(0);
+                            strPath = memberItem.get_FileNames(0);
                             if(File.Exists(strPath))
                             {
                                 break;
@@ -1096,7 +1093,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 else
                 {
                     // Item id VSITEMID_ROOT walks the whole project.
-                    foreach (String s in GetProjectFiles(intf, item.itemid))
+                    foreach (String s in GetProjectFiles(sccProject, item.itemid))
                         lstFiles.Add(s);
                 }
 
@@ -1355,18 +1352,18 @@ namespace QuavaNex.VisualStudio.ADLProvider
         {
             get
             {
-                Hashtable hashtable = new Hashtable();
+                Hashtable projects = new Hashtable();
                 IVsSolution ivsSolution = (IVsSolution)GetService(typeof(SVsSolution));
                 // GetProjectEnum takes the type GUID by ref, so a local copy of the readonly field
                 // is passed.
                 Guid rguidProjectType = _guidSolutionFolderProject;
                 IEnumHierarchies enumHierarchies;
                 ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum(1U, ref rguidProjectType, out enumHierarchies));
-                IVsHierarchy[] array = new IVsHierarchy[1];
-                uint num;
-                while (enumHierarchies.Next(1U, array, out num) == 0 && num == 1U)
-                    hashtable[array[0]] = true;
-                return hashtable;
+                IVsHierarchy[] hierarchies = new IVsHierarchy[1];
+                uint fetched;
+                while (enumHierarchies.Next(1U, hierarchies, out fetched) == 0 && fetched == 1U)
+                    projects[hierarchies[0]] = true;
+                return projects;
             }
         }
         #endregion
@@ -1479,8 +1476,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 oleMenuCommandService.AddCommand(menuItemCompare);
                 // icmdSCMCompare
                 menuCommandID = new CommandID(GuidList.GuidAdlProviderCmdSet, (int)GuidList.AdlProviderCmdId.icmdSCMCompare);
-                var menuItemCompare0 = new MenuCommand(Exec_icmdSCMCompare, menuCommandID);
-                oleMenuCommandService.AddCommand(menuItemCompare0);
+                var menuItemSCMCompare = new MenuCommand(Exec_icmdSCMCompare, menuCommandID);
+                oleMenuCommandService.AddCommand(menuItemSCMCompare);
                 // icmdSCMHistory
                 menuCommandID = new CommandID(GuidList.GuidAdlProviderCmdSet, (int)GuidList.AdlProviderCmdId.icmdSCMHistory);
                 var menuItemHistory = new MenuCommand(Exec_icmdSCMHistory, menuCommandID);
@@ -1594,11 +1591,11 @@ namespace QuavaNex.VisualStudio.ADLProvider
             const string strSolutionWriter = "<Solution Location In Database>"; // have this for now cuz hashing sccp path will be clumsy
             // "True" is written with the invariant culture, which is the exact text
             // ReadSolutionProps compares against.
-            object cmdUi = true.ToString(CultureInfo.InvariantCulture);
-            pPropBag.Write(StrSolutionControlledProperty, ref cmdUi);
+            object propertyValue = true.ToString(CultureInfo.InvariantCulture);
+            pPropBag.Write(StrSolutionControlledProperty, ref propertyValue);
             // A fixed text is stored as the binding, whatever the solution's real location.
-            cmdUi = strSolutionWriter;
-            pPropBag.Write(StrSolutionBindingsProperty, ref cmdUi);
+            propertyValue = strSolutionWriter;
+            pPropBag.Write(StrSolutionBindingsProperty, ref propertyValue);
 
             return VSConstants.S_OK;
         }
@@ -1617,15 +1614,15 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 var sccService = (IVsRegisterScciProvider)GetService(typeof(IVsRegisterScciProvider));
 // ReSharper disable once UnusedVariable
                 int hr = sccService.RegisterSourceControlProvider(GuidList.GuidAdlProvider);
-                object cmdUi;
-                pPropBag.Read(StrSolutionControlledProperty, out cmdUi, null, 0, null);
+                object propertyValue;
+                pPropBag.Read(StrSolutionControlledProperty, out propertyValue, null, 0, null);
                 // Bindings are read only when the controlled flag reads exactly "True".
-                if (cmdUi.ToString().CompareTo(true.ToString(CultureInfo.InvariantCulture)) != 0)
+                if (propertyValue.ToString().CompareTo(true.ToString(CultureInfo.InvariantCulture)) != 0)
                     return VSConstants.S_OK;
-                pPropBag.Read(StrSolutionBindingsProperty, out cmdUi, null, 0, null);
+                pPropBag.Read(StrSolutionBindingsProperty, out propertyValue, null, 0, null);
                 // The stored text is handed to the provider as the location of the solution being
                 // loaded.
-                _adlServiceProvider.LoadingControlledSolutionLocation = cmdUi.ToString();
+                _adlServiceProvider.LoadingControlledSolutionLocation = propertyValue.ToString();
             }
             return VSConstants.S_OK;
         }
