@@ -95,15 +95,15 @@ namespace QuavaNex.VisualStudio.ADLProvider {
             _activeEngine = false;
 
             if ( _adlProvider != null ) {
-                var tmpService = ( IVsSolution ) _adlProvider.GetService( typeof ( SVsSolution ) );
-                tmpService.AdviseSolutionEvents( this, out _vsSolutionEventsCookie );
+                var vsSolution = ( IVsSolution ) _adlProvider.GetService( typeof ( SVsSolution ) );
+                vsSolution.AdviseSolutionEvents( this, out _vsSolutionEventsCookie );
             }
             // A non-zero cookie means the advise succeeded, which Dispose depends on.
             Debug.Assert( 0 != _vsSolutionEventsCookie );
 
             if ( _adlProvider != null ) {
-                var tmpProject = ( IVsTrackProjectDocuments2 ) _adlProvider.GetService( typeof ( SVsTrackProjectDocuments ) );
-                tmpProject.AdviseTrackProjectDocumentsEvents( this, out _tpdTrackProjectDocumentsCookie );
+                var vsProject = ( IVsTrackProjectDocuments2 ) _adlProvider.GetService( typeof ( SVsTrackProjectDocuments ) );
+                vsProject.AdviseTrackProjectDocumentsEvents( this, out _tpdTrackProjectDocumentsCookie );
             }
             Debug.Assert( 0 != _tpdTrackProjectDocumentsCookie );
 
@@ -420,13 +420,13 @@ namespace QuavaNex.VisualStudio.ADLProvider {
             RegisterSccProject( project, _solutionLocation, "", "", ADLProviderPackage.ProviderName );
 
             if ( _activeView ) {
-                var GlypToRefresh = new List<VSITEMSELECTION>();
-                VSITEMSELECTION Glyph;
+                var glyphsToRefresh = new List<VSITEMSELECTION>();
+                VSITEMSELECTION glyph;
 
-                Glyph.itemid = VSConstants.VSITEMID_ROOT;
-                Glyph.pHier = pHierarchy;
-                GlypToRefresh.Add( Glyph );
-                _adlProvider.RefreshNodesGlyphs( GlypToRefresh );
+                glyph.itemid = VSConstants.VSITEMID_ROOT;
+                glyph.pHier = pHierarchy;
+                glyphsToRefresh.Add( glyph );
+                _adlProvider.RefreshNodesGlyphs( glyphsToRefresh );
             }
             return VSConstants.S_OK;
         }
@@ -443,13 +443,13 @@ namespace QuavaNex.VisualStudio.ADLProvider {
             // While inactive, the pending solution location is kept and nothing is registered.
             if ( !_activeEngine ) return VSConstants.S_FALSE;
 
-            var GlypToRefresh = new List<VSITEMSELECTION>();
+            var glyphsToRefresh = new List<VSITEMSELECTION>();
             //register the solution
             RegisterSccProject( null, _loadingControlledSolutionLocation, "", "", ADLProviderPackage.ProviderName );
-            VSITEMSELECTION Glyph;
-            Glyph.itemid = VSConstants.VSITEMID_ROOT;
-            Glyph.pHier = null;
-            GlypToRefresh.Add( Glyph );
+            VSITEMSELECTION glyph;
+            glyph.itemid = VSConstants.VSITEMID_ROOT;
+            glyph.pHier = null;
+            glyphsToRefresh.Add( glyph );
 
             Hashtable sln = _adlProvider.SolutionFoldersEnum;
             IVsSccProject2 project;
@@ -460,13 +460,13 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                     project = ( IVsSccProject2 ) hier;
                     RegisterSccProject( project, _loadingControlledSolutionLocation, "", "", ADLProviderPackage.ProviderName );
                 }
-                Glyph.itemid = VSConstants.VSITEMID_ROOT;
-                Glyph.pHier = hier;
-                GlypToRefresh.Add( Glyph );
+                glyph.itemid = VSConstants.VSITEMID_ROOT;
+                glyph.pHier = hier;
+                glyphsToRefresh.Add( glyph );
             }
 
             // All glyphs are refreshed in one batch after every storage exists.
-            _adlProvider.RefreshNodesGlyphs( GlypToRefresh );
+            _adlProvider.RefreshNodesGlyphs( glyphsToRefresh );
 
             // The pending location is used once. It becomes the current location and is then
             // cleared so a later open cannot reuse it.
@@ -481,20 +481,20 @@ namespace QuavaNex.VisualStudio.ADLProvider {
         /// hierarchy in SolutionFoldersEnum.
         /// </summary>
         private int RefreshAllGlyphs() {
-            var GlypToRefresh = new List<VSITEMSELECTION>();
-            VSITEMSELECTION Glyph;
-            Glyph.itemid = VSConstants.VSITEMID_ROOT;
-            Glyph.pHier = null;
-            GlypToRefresh.Add( Glyph );
+            var glyphsToRefresh = new List<VSITEMSELECTION>();
+            VSITEMSELECTION glyph;
+            glyph.itemid = VSConstants.VSITEMID_ROOT;
+            glyph.pHier = null;
+            glyphsToRefresh.Add( glyph );
 
             Hashtable sln = _adlProvider.SolutionFoldersEnum;
             foreach ( var key in sln.Keys ) {
-                Glyph.itemid = VSConstants.VSITEMID_ROOT;
-                Glyph.pHier = ( IVsHierarchy ) key;
-                GlypToRefresh.Add( Glyph );
+                glyph.itemid = VSConstants.VSITEMID_ROOT;
+                glyph.pHier = ( IVsHierarchy ) key;
+                glyphsToRefresh.Add( glyph );
             }
 
-            _adlProvider.RefreshNodesGlyphs( GlypToRefresh );
+            _adlProvider.RefreshNodesGlyphs( glyphsToRefresh );
             return VSConstants.S_OK;
         }
 
@@ -1477,12 +1477,12 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                     if ( elementName.Contains( "\"" ) )
                         elementName = elementName.Substring( 1, elementName.Length - 2 );
                     var delim = new[] { "\" \"" };
-                    var array = elementName.Split( delim, StringSplitOptions.RemoveEmptyEntries );
+                    var fileNames = elementName.Split( delim, StringSplitOptions.RemoveEmptyEntries );
                     var isStatusUpdated = false;
                     // Every name is still looked up, but only the first name found in a controlled
                     // project updates a storage. If a name is in no project, the solution's
                     // storage gets the whole list and the loop stops.
-                    foreach ( var fileName in array ) {
+                    foreach ( var fileName in fileNames ) {
                         var glyphs = GetControlledProjectsContainingFile( fileName );
                         if ( isStatusUpdated ) continue;
                         if ( glyphs.Count > 0 ) {
