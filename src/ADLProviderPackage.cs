@@ -851,7 +851,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
         #region Selection
         /// <summary>
         /// Set of loaded projects that implement IVsSccProject2, used as a set of keys with each
-        /// value set to true. The flag 1 restricts enumeration to projects loaded in the solution.
+        /// value set to true. Only projects loaded in the solution are enumerated.
         /// </summary>
         private Hashtable GetLoadedControllableProjectsEnum()
         {
@@ -859,12 +859,12 @@ namespace QuavaNex.VisualStudio.ADLProvider
             IVsSolution ivsSolution = (IVsSolution)GetService(typeof(SVsSolution));
             Guid empty = Guid.Empty;
             IEnumHierarchies enumHierarchies;
-            ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum(1U, ref empty, out enumHierarchies));
+            ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum((uint)__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION, ref empty, out enumHierarchies));
             IVsHierarchy[] hierarchies = new IVsHierarchy[1];
             uint fetched;
-            // Next returns S_OK (0) with one fetched element per step; anything else ends the
+            // Next returns S_OK with one fetched element per step; anything else ends the
             // enumeration.
-            while (enumHierarchies.Next(1U, hierarchies, out fetched) == 0 && fetched == 1U)
+            while (enumHierarchies.Next(1U, hierarchies, out fetched) == VSConstants.S_OK && fetched == 1U)
             {
                 if (hierarchies[0] is IVsSccProject2)
                     projects[hierarchies[0]] = true;
@@ -939,9 +939,8 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 // ppMIS.
                 if (VSConstants.VSITEMID_SELECTION != itemid)
                 {
-                    // uint.MaxValue is VSITEMID_NIL, meaning nothing is selected, so the list
-                    // stays empty.
-                    if (itemid != uint.MaxValue)
+                    // VSITEMID_NIL means nothing is selected, so the list stays empty.
+                    if (itemid != VSConstants.VSITEMID_NIL)
                     {
                         VSITEMSELECTION item;
                         if (ppHier == IntPtr.Zero)
@@ -1358,10 +1357,10 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 // is passed.
                 Guid rguidProjectType = _guidSolutionFolderProject;
                 IEnumHierarchies enumHierarchies;
-                ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum(1U, ref rguidProjectType, out enumHierarchies));
+                ErrorHandler.ThrowOnFailure(ivsSolution.GetProjectEnum((uint)__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION, ref rguidProjectType, out enumHierarchies));
                 IVsHierarchy[] hierarchies = new IVsHierarchy[1];
                 uint fetched;
-                while (enumHierarchies.Next(1U, hierarchies, out fetched) == 0 && fetched == 1U)
+                while (enumHierarchies.Next(1U, hierarchies, out fetched) == VSConstants.S_OK && fetched == 1U)
                     projects[hierarchies[0]] = true;
                 return projects;
             }

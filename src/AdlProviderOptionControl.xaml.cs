@@ -1,6 +1,7 @@
 using System.Windows;
 using System;
 using System.Collections.Generic;
+using QuavaNex.VisualStudio.Scm.Business;
 
 namespace QuavaNex.VisualStudio.ADLProvider
 {
@@ -39,16 +40,16 @@ namespace QuavaNex.VisualStudio.ADLProvider
             switch (combo.SelectedIndex)
             {
                 case 0:
-                    policy = 0;
+                    policy = (int)AggregateAccessType.Manager;
                     break;
                 case 1:
-                    policy = 4;
+                    policy = (int)AggregateAccessType.ManagerWithModification;
                     break;
                 case 2:
-                    policy = 1;
+                    policy = (int)AggregateAccessType.Reserver;
                     break;
                 case 3:
-                    policy = 5;
+                    policy = (int)AggregateAccessType.ReserverWithModification;
                     break;
             }
             // Skips the save when the selection maps to the stored value, as when Loaded sets
@@ -101,16 +102,16 @@ namespace QuavaNex.VisualStudio.ADLProvider
             // A stored policy other than 0, 4, 1 or 5 leaves the combo with no selection.
             switch (ADELEWSViewUI.Properties.Settings1.Default.CheckoutPolicy)
             {
-                case 0:
+                case (int)AggregateAccessType.Manager:
                     _comboBox1.SelectedIndex = 0;
                     break;
-                case 4:
+                case (int)AggregateAccessType.ManagerWithModification:
                     _comboBox1.SelectedIndex = 1;
                     break;
-                case 1:
+                case (int)AggregateAccessType.Reserver:
                     _comboBox1.SelectedIndex = 2;
                     break;
-                case 5:
+                case (int)AggregateAccessType.ReserverWithModification:
                     _comboBox1.SelectedIndex = 3;
                     break;
             }

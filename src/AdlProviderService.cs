@@ -15,6 +15,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
     using CATSCMBase;
     using CATWSDialog;
     using CATWSInterop;
+    using Scm.Business;
     using EnvDTE;
     using EnvDTE80;
     using Microsoft.VisualStudio;
@@ -626,7 +627,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                   out uint pfEditVerdict,
                                   out uint prgfMoreInfo ) {
             if ( rgpszMkDocuments == null ) throw new ArgumentNullException( "rgpszMkDocuments" );
-            pfEditVerdict = 0;
+            pfEditVerdict = ( uint ) tagVSQueryEditResult.QER_EditOK;
             prgfMoreInfo = 0;
 
             try {
@@ -674,7 +675,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                         switch ( fileStatus ) {
                             case SourceControlStatus.SCS_CHECKEDIN:
                                 // Always ok to edit a CheckedIn in memory file
-                                if ( ( rgfQueryEdit & 16u ) != 0 ) {
+                                if ( ( rgfQueryEdit & ( uint ) tagVSQueryEditFlags.QEF_ReportOnly ) != 0 ) {
                                     localMoreInfo = 320;
                                 } else {
                                     // Prompt the user to see if it is OK to edit the checkedin file
@@ -683,7 +684,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                     var fileToEditOn = rgpszMkDocuments[idx];
                                     fileToEditOn = Path.GetFileName( fileToEditOn );
                                     using ( var diag = new DlgQueryEditCheckedInFile( fileToEditOn ) ) {
-                                        if ( ( rgfQueryEdit & 4u ) != 0 ) {
+                                        if ( ( rgfQueryEdit & ( uint ) tagVSQueryEditFlags.QEF_SilentMode ) != 0 ) {
                                             // Silent mode: no dialog, the file is checked out.
                                             diagResult = DialogResult.OK;
                                             diag.Answer = ( int ) UserQueryAnswers.Checkout;
@@ -694,16 +695,16 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                             // and the result still counts as OK.
                                             diagResult = DialogResult.OK;
                                             switch ( Settings1.Default.CheckoutPolicy ) {
-                                                case 0:
+                                                case ( int ) AggregateAccessType.Manager:
                                                     diagResult = diag.ShowDialog();
                                                     break;
-                                                case 4:
+                                                case ( int ) AggregateAccessType.ManagerWithModification:
                                                     diag.Answer = ( int ) UserQueryAnswers.PrivateCheckOut;
                                                     break;
-                                                case 1:
+                                                case ( int ) AggregateAccessType.Reserver:
                                                     diag.Answer = ( int ) UserQueryAnswers.Checkout;
                                                     break;
-                                                case 5:
+                                                case ( int ) AggregateAccessType.ReserverWithModification:
                                                     diag.Answer = ( int ) UserQueryAnswers.AllowInMemoryEdit;
                                                     break;
                                             }
@@ -721,11 +722,11 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                                     localVerdict = ( uint ) tagVSQueryEditResult.QER_EditOK;
                                                     var glyphs = GetControlledProjectsContainingFile( rgpszMkDocuments[idx] );
                                                     _adlProvider.RefreshNodesGlyphs( glyphs );
-                                                    localMoreInfo = 1;
+                                                    localMoreInfo = ( uint ) tagVSQueryEditResultFlags.QER_MaybeCheckedout;
                                                     break;
                                                 case UserQueryAnswers.AllowInMemoryEdit:
                                                     localVerdict = ( uint ) tagVSQueryEditResult.QER_EditOK;
-                                                    localMoreInfo = 4;
+                                                    localMoreInfo = ( uint ) tagVSQueryEditResultFlags.QER_InMemoryEdit;
                                                     // The key is the full path lowercased with the
                                                     // invariant culture, so case differences in paths
                                                     // map to one entry. The table is emptied when the
@@ -746,13 +747,13 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                             case SourceControlStatus.SCS_CHECKEDOUT:
                             case SourceControlStatus.SCS_PRIVATE:
                                 // Always ok to edit a CheckedIn in memory file
-                                if ( ( rgfQueryEdit & 16u ) != 0 ) {
+                                if ( ( rgfQueryEdit & ( uint ) tagVSQueryEditFlags.QEF_ReportOnly ) != 0 ) {
                                     localMoreInfo = 192;
                                 } else {
                                     // Prompt the user to see if it is OK to edit the checkedin file
                                     // and if so, check it out.
                                     var manualEditOk = false;
-                                    if ( ( rgfQueryEdit & 4u ) != 0 ) { //rgfQueryEdit&4 => user requested in-memory edit but we don't allow it
+                                    if ( ( rgfQueryEdit & ( uint ) tagVSQueryEditFlags.QEF_SilentMode ) != 0 ) { //silent mode: the user cannot be asked
                                         localMoreInfo = 208;
                                     } else {
                                         // If the message resource is missing, no box appears and
@@ -787,7 +788,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                 }
             } catch ( Exception ) {
                 pfEditVerdict = ( uint ) tagVSQueryEditResult.QER_EditNotOK;
-                prgfMoreInfo = 64;
+                prgfMoreInfo = ( uint ) tagVSQueryEditResultFlags.QER_EditNotPossible;
             }
 
             return VSConstants.S_OK;
@@ -827,7 +828,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
             // The result is assigned file by file, so the value returned is that of the last file
             // with a handled status. A published file leaves the result as it was.
             if ( rgpszMkDocuments == null ) throw new ArgumentNullException( "rgpszMkDocuments" );
-            pdwQsResult = 0;
+            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
 
             try {
                 for ( var idx = 0 ; idx < cFiles ; idx++ ) {
@@ -846,7 +847,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                 // With bit 1 of rgfQuerySave set, no dialog is shown and the
                                 // answer becomes SaveAs. The result stays None, which is not
                                 // Cancel, so that answer is acted on.
-                                if ( ( rgfQuerySave & 1u ) != 0 ) {
+                                if ( ( rgfQuerySave & ( uint ) tagVSQuerySaveFlags.QSF_SilentMode ) != 0 ) {
                                     diag.Answer = ( int ) UserQueryAnswers.SaveAs;
                                 } else {
                                     // Here policy 0 shows the dialog, 4 selects the private
@@ -854,15 +855,15 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                     // answer, the checkout.
                                     diagResult = DialogResult.Yes;
                                     switch ( Settings1.Default.CheckoutPolicy ) {
-                                        case 0:
+                                        case ( int ) AggregateAccessType.Manager:
                                             diagResult = diag.ShowDialog();
                                             break;
-                                        case 4:
+                                        case ( int ) AggregateAccessType.ManagerWithModification:
                                             diag.Answer = ( int ) UserQueryAnswers.PrivateCheckOut;
                                             break;
-                                        case 1:
+                                        case ( int ) AggregateAccessType.Reserver:
                                             break;
-                                        case 5:
+                                        case ( int ) AggregateAccessType.ReserverWithModification:
                                             diag.Answer = ( int ) UserQueryAnswers.SaveAs;
                                             break;
                                     }
@@ -871,25 +872,25 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                 // Only an explicit Cancel gives result 1 at once. Every other
                                 // dialog result goes on to the answer.
                                 if ( diagResult == DialogResult.Cancel ) {
-                                    pdwQsResult = 1;
+                                    pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_NoSave_UserCanceled;
                                 } else
                                     switch ( ( UserQueryAnswers ) diag.Answer ) {
                                         case UserQueryAnswers.Checkout:
                                             CheckoutFileAndRefreshProjectGlyphs( rgpszMkDocuments[idx], 0 );
-                                            pdwQsResult = 0;
+                                            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
                                             break;
                                         case UserQueryAnswers.PrivateCheckOut:
                                             CheckoutFileAndRefreshProjectGlyphs( rgpszMkDocuments[idx], 1 );
-                                            pdwQsResult = 0;
+                                            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
                                             break;
                                         case UserQueryAnswers.SaveAs:
                                             // SaveAs saves the checked-in file in place after
                                             // clearing its attributes, with no checkout.
                                             if ( fileExist && fileReadOnly ) File.SetAttributes( rgpszMkDocuments[idx], FileAttributes.Normal );
-                                            pdwQsResult = 0;
+                                            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
                                             break;
                                         default:
-                                            pdwQsResult = 1;
+                                            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_NoSave_Cancel;
                                             break;
                                     }
                             }
@@ -900,7 +901,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                             // The only thing to do is check whether it is read-only,
                             // and if so, change that
                             if ( fileExist && fileReadOnly ) File.SetAttributes( rgpszMkDocuments[idx], FileAttributes.Normal );
-                            pdwQsResult = 0;
+                            pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
                             break;
                         case SourceControlStatus.SCS_UNCONTROLLED: //Uncontrolled files ask for a save as, to save in a controlled folder
                             // Only read-only uncontrolled files are blocked, with a warning and
@@ -913,15 +914,15 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                 // A missing UI shell only skips the warning. The result is still
                                 // 2.
                                 if ( svc != null ) svc.ShowMessageBox( 0, ref clsid, "A file is Read only:", rgpszMkDocuments[idx], string.Empty, 0, OLEMSGBUTTON.OLEMSGBUTTON_OK, OLEMSGDEFBUTTON.OLEMSGDEFBUTTON_FIRST, warningIcon, 0, out result );
-                                pdwQsResult = 2;
+                                pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_ForceSaveAs;
                             } else
-                                pdwQsResult = 0;
+                                pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_SaveOK;
                             break;
                     }
                 }
             } catch ( Exception ) {
                 // An exception in any file gives result 1 for the whole batch.
-                pdwQsResult = 1;
+                pdwQsResult = ( uint ) tagVSQuerySaveResult.QSR_NoSave_Cancel;
             }
 
             return VSConstants.S_OK;
@@ -1223,7 +1224,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
         public void CheckInFile( string file ) {
             var solution = ( IVsSolution ) _adlProvider.GetService( typeof ( SVsSolution ) );
             // Any non-zero result from saving a dirty solution cancels the check-in.
-            if ( 0 != solution.SaveSolutionElement( ( uint ) __VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, 0 ) ) return;
+            if ( VSConstants.S_OK != solution.SaveSolutionElement( ( uint ) __VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, 0 ) ) return;
 
             foreach ( AdlProviderStorage val in _controlledProjects.Values ) {
                 if ( val == null ) continue;
@@ -1592,13 +1593,13 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                 // and policies other than 0, 1 and 4 keep the starting answer set by
                 // ForceCheckChoice.
                 switch ( Settings1.Default.CheckoutPolicy ) {
-                    case 0:
+                    case ( int ) AggregateAccessType.Manager:
                         diag.ShowDialog();
                         break;
-                    case 4:
+                    case ( int ) AggregateAccessType.ManagerWithModification:
                         diag.Answer = ( int ) UserQueryAnswers.PrivateCheckOut;
                         break;
-                    case 1:
+                    case ( int ) AggregateAccessType.Reserver:
                         diag.Answer = ( int ) UserQueryAnswers.Checkout;
                         break;
                 }
