@@ -524,7 +524,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             // Re-reads the selection only to obtain the hierarchy nodes for the glyph refresh; the
             // returned file list is discarded. The same pattern follows every command that changes
             // state.
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -542,7 +542,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 if (enumSccStatus != SourceControlStatus.SCC_NotControlled)
                     _adlServiceProvider.Compare(selectedFile, 0);
             }
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -558,7 +558,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 if (enumSccStatus != SourceControlStatus.SCC_NotControlled)
                     _adlServiceProvider.Compare(selectedFile, 1);
             }
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -611,7 +611,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 if (enumSccStatus == SourceControlStatus.SCC_Updated)
                     _adlServiceProvider.CheckInFile(selectedFile);
             }
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -663,7 +663,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 ADLEngineUI.AdlCheckOutUi(sbCommand.ToString(), strFilter);
             }
 
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -726,7 +726,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             }
             if (sbCommand.Length > 0)
                 _adlServiceProvider.ForgetChangesForFile(sbCommand.ToString(), " -local -all_chg");
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -775,7 +775,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             if (sbPrivCommand.Length > 0)
                 _adlServiceProvider.RmPrivFile(sbPrivCommand.ToString());
 
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -811,7 +811,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             }
             if (sbCommand.Length > 0)
                 ADLEngineUI.AdlMakePrivateUi(sbCommand.ToString(), strFilter);
-            enuSelectedFiles = GetSelectedFilesInControlledProjects(out lstVsItemSelection);
+            GetSelectedFilesInControlledProjects(out lstVsItemSelection);
             RefreshNodesGlyphs(lstVsItemSelection);
         }
 
@@ -1514,7 +1514,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             var sccService = (IVsRegisterScciProvider)GetService(typeof(IVsRegisterScciProvider));
             // The result is ignored; the provider is registered again in ReadSolutionProps when a
             // solution with this key loads.
-            int hr = sccService.RegisterSourceControlProvider(GuidList.GuidAdlProvider);
+            sccService.RegisterSourceControlProvider(GuidList.GuidAdlProvider);
 
             // Sent last, after the provider is registered.
             CatEventManager.Instance().SendRequestEvent(new CatEventArgs(String.Empty, String.Empty, CATCommands.CATCmdContextSCMChanged, String.Empty));
@@ -1611,8 +1611,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
             if (StrSolutionPersistanceKey.CompareTo(pszKey) == 0)
             {
                 var sccService = (IVsRegisterScciProvider)GetService(typeof(IVsRegisterScciProvider));
-// ReSharper disable once UnusedVariable
-                int hr = sccService.RegisterSourceControlProvider(GuidList.GuidAdlProvider);
+                sccService.RegisterSourceControlProvider(GuidList.GuidAdlProvider);
                 object propertyValue;
                 pPropBag.Read(StrSolutionControlledProperty, out propertyValue, null, 0, null);
                 // Bindings are read only when the controlled flag reads exactly "True".

@@ -58,8 +58,7 @@ namespace QuavaNex.VisualStudio.ADLProvider
                 return;
             ADELEWSViewUI.Properties.Settings1.Default.CheckoutPolicy = policy;
             ADELEWSViewUI.Properties.Settings1.Default.Save();
-            string login = ADELEWSViewUI.Properties.Settings1.Default.Responsible;
-            _textBox1.Text = login;
+            _textBox1.Text = ADELEWSViewUI.Properties.Settings1.Default.Responsible;
         }
 
         /// <summary>

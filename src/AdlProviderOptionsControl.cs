@@ -193,10 +193,9 @@ namespace QuavaNex.VisualStudio.ADLProvider
             if (setting == Settings1.Default.CheckoutPolicy)
                 return;
 
-            Settings1.Default.CheckoutPolicy = (int)setting;
+            Settings1.Default.CheckoutPolicy = setting;
             Settings1.Default.Save();
-            string text = Settings1.Default.Responsible;
-            _textBox1.Text = text;            
+            _textBox1.Text = Settings1.Default.Responsible;
         }
 
         private void textBox1_TextChanged(object sender, EventArgs e)

@@ -242,7 +242,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                     break;
                 case SourceControlStatus.SCS_CHECKEDOUT:
                     rgsiGlyphs[0] = VsStateIcon.STATEICON_CHECKEDOUT;
-                    if ( rgdwSccStatus != null ) rgdwSccStatus[0] = ( uint ) ( __SccStatus.SCC_STATUS_CHECKEDOUT );
+                    if ( rgdwSccStatus != null ) rgdwSccStatus[0] = ( uint ) __SccStatus.SCC_STATUS_CHECKEDOUT;
                     break;
                 case SourceControlStatus.SCS_PRIVATE:
                     rgsiGlyphs[0] = VsStateIcon.STATEICON_CHECKEDOUTSHAREDOTHER;
@@ -681,8 +681,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                                     // Prompt the user to see if it is OK to edit the checkedin file
                                     // and if so, check it out.
                                     var diagResult = DialogResult.None;
-                                    var fileToEditOn = rgpszMkDocuments[idx];
-                                    fileToEditOn = Path.GetFileName( fileToEditOn );
+                                    var fileToEditOn = Path.GetFileName( rgpszMkDocuments[idx] );
                                     using ( var diag = new DlgQueryEditCheckedInFile( fileToEditOn ) ) {
                                         if ( ( rgfQueryEdit & ( uint ) tagVSQueryEditFlags.QEF_SilentMode ) != 0 ) {
                                             // Silent mode: no dialog, the file is checked out.
@@ -841,8 +840,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
 
                     switch ( fileStatus ) {
                         case SourceControlStatus.SCS_CHECKEDIN:
-                            var fileToSave = rgpszMkDocuments[idx];
-                            fileToSave = Path.GetFileName( fileToSave );
+                            var fileToSave = Path.GetFileName( rgpszMkDocuments[idx] );
                             using ( var diag = new DlgQuerySaveCheckedInFile( fileToSave ) ) {
                                 // With bit 1 of rgfQuerySave set, no dialog is shown and the
                                 // answer becomes SaveAs. The result stays None, which is not
@@ -1572,7 +1570,7 @@ namespace QuavaNex.VisualStudio.ADLProvider {
                         // Activation also registers this provider with the shell as the active
                         // source control provider.
                         var providerRegistration = Package.GetGlobalService( typeof ( IVsRegisterScciProvider ) ) as IVsRegisterScciProvider;
-                        var hr = providerRegistration.RegisterSourceControlProvider( GuidList.GuidAdlProvider );
+                        providerRegistration.RegisterSourceControlProvider( GuidList.GuidAdlProvider );
                     }
                     break;
             }

@@ -50,7 +50,6 @@ namespace QuavaNex.VisualStudio.ADLProvider
         public void UpdateElementStatus(string modifiedElement)
         {
             AdlAdeleServices.Instance.UpdateElementStatus(modifiedElement);
-            return;
         }
 
         /// <summary>
