@@ -167,12 +167,12 @@ namespace QuavaNex.VisualStudio.Stubs
         }
 
         /// <summary>
-        /// The loaded project; EPF_MATCHTYPE (4) keeps it only when its type is the one asked for.
+        /// The loaded project; EPF_MATCHTYPE keeps it only when its type is the one asked for.
         /// </summary>
         public int GetProjectEnum(uint grfEnumFlags, ref Guid rguidEnumOnlyThisType, out IEnumHierarchies ppenum)
         {
             var projects = new List<IVsHierarchy>();
-            if (IsOpen && (grfEnumFlags & 1) != 0 && ((grfEnumFlags & 4) == 0 || rguidEnumOnlyThisType == Project.TypeGuid))
+            if (IsOpen && (grfEnumFlags & (uint)__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION) != 0 && ((grfEnumFlags & (uint)__VSENUMPROJFLAGS.EPF_MATCHTYPE) == 0 || rguidEnumOnlyThisType == Project.TypeGuid))
                 projects.Add(Project.Proxy);
             ppenum = Answerer.Create<IEnumHierarchies>(new Enumerator(projects));
             return VSConstants.S_OK;
